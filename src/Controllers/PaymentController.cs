@@ -1,0 +1,74 @@
+using GalsaRa.Models;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+namespace GalsaRa.Controllers
+{
+    public class PaymentController : Controller
+    {
+        string MSMS = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        FinalDistributionDbEntities db = new FinalDistributionDbEntities();
+        string date = DateTime.Now.ToString("MM/dd/yyyy");
+        string month = DateTime.Now.ToString("MM/yyyy");
+        // GET: Payment
+        public ActionResult Index(Tbl_Payment model, string msg)
+        {
+            if (model.Id > 0)
+            {
+                var datas = (from x in db.Tbl_Payment where x.Id == model.Id select x).FirstOrDefault();
+                model = datas;
+            }
+            ViewBag.msg = msg;
+            return View(model);
+        }
+        [HttpPost]
+        public ActionResult Index(Tbl_Payment model, int? id)
+        {
+            string text = "";
+            if (model.Id > 0)
+            {
+                model.Date = Convert.ToDateTime(System.DateTime.Now);
+                db.Entry(model).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                ModelState.Clear();
+                text = "Payment Update Successfully";
+            }
+            else
+            {
+                model.Status = Convert.ToInt32(0);
+                model.Date = Convert.ToDateTime(System.DateTime.Now);
+                db.Tbl_Payment.Add(model);
+                db.SaveChanges();
+                ModelState.Clear();
+                text = "Payment Save Successfully";
+            }
+            return RedirectToAction("Index", new { msg = text });
+        }
+        public ActionResult List()
+        {
+            var data = db.Tbl_Payment.OrderByDescending(x => x.Id).ToList();
+            return View(data);
+        }
+        public ActionResult ShareList()
+        {
+            var data = db.Tbl_Payment.OrderByDescending(x => x.Id).ToList();
+            return View(data);
+        }
+        public ActionResult Update(int? Id)
+        {
+            int reacive = 1;
+            SqlConnection up = new SqlConnection(MSMS);
+            up.Open();
+            SqlCommand com = new SqlCommand("Update Tbl_Payment Set Status=@Status Where Id=@Id", up);
+            com.Parameters.AddWithValue("@Status", reacive);
+            com.Parameters.AddWithValue("@Id", Id.HasValue ? (object)Id.Value : DBNull.Value);
+            com.ExecuteNonQuery();
+            up.Close();
+            return RedirectToAction("ShareList");
+        }
+    }
+}
