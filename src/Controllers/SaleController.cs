@@ -11,7 +11,7 @@ namespace GalsaRa.Controllers
     public class SaleController : Controller
     {
         string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
-        public static FinalDistributionDbEntities dbb = new FinalDistributionDbEntities();    FinalDistributionDbEntities db = new FinalDistributionDbEntities();
+        public static FinalDistributionDbEntities dbb { get { return new FinalDistributionDbEntities(); } }    FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         DateTime date = DateTime.Now;    string month = DateTime.Now.ToString("M-yyyy");
         public static string Navbar_Name()
         {
