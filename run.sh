@@ -61,8 +61,11 @@ case "${1:-}" in
         start "$ROOT/data/test.db"
         # Mono compiles each view at its first request: allow it time.
         wait_for http://127.0.0.1:8080/Home/Check 300 || { echo "the site did not answer"; exit 1; }
-        dotnet test tests/GalsaRa.Tests.csproj
-        exit $?
+        dotnet test tests/GalsaRa.Tests.csproj 2>&1 | tee data/test.log
+        rc=${PIPESTATUS[0]}
+        # The plain closing line: "N passed, N failed".
+        grep -oE 'Failed: +[0-9]+, Passed: +[0-9]+' data/test.log | tail -1 | awk '{ gsub(",", ""); print $4 " passed, " $2 " failed" }'
+        exit $rc
         ;;
     *)
         echo "usage: ./run.sh start|test"
