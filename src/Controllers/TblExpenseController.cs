@@ -74,10 +74,11 @@ namespace GalsaRa.Controllers
 
         public void SecondAdd(TblExpense model)
         {
+            var accountNo = model.AccountNo; var accountName = model.AccountName;
             model.AccountNo = model.AccountHeadNo;
             model.AccountName = model.AccountHeadName;
-            model.AccountHeadNo = model.AccountNo;
-            model.AccountHeadName = model.AccountName;
+            model.AccountHeadNo = accountNo;
+            model.AccountHeadName = accountName;
             model.Credit = model.Debit;
             model.Debit = Convert.ToDecimal(0);
             db.TblExpenses.Add(model);
