@@ -88,6 +88,21 @@ namespace GalsaRa.Tests
             await Book(0, 0);
         }
 
+        [Fact]
+        public async Task RefusedRetailInvoiceLeavesNoBookRowSoTheNextIsBookedToItsCustomer()
+        {
+            var (first, second) = (Site.Unique("Cust"), Site.Unique("Cust"));
+            var (refused, booked) = (Customer(first), Customer(second));
+            var id = (await site.Json("/RSale/getSaleId")).GetInt64();
+            var model = new { Id = 0, SaleID = id, CCode = refused, CustomerName = first, TotalAmt = 0m, NetTotal = 0m, Date = "2024-03-01" };
+            await site.Json("/RSale/SaleSaveInvoice", new { order = new[] { Line(id, Item(), 0) }, model, paymode = "Debit" });
+            Assert.Equal(0, Site.Query("SELECT COUNT(*) FROM Tbl_CustomerBook WHERE SaleID = @id", ("@id", id)));
+            Assert.Equal(id, (await site.Json("/RSale/getSaleId")).GetInt64());
+            await Save("RSale", id, "2024-03-01", 4, new[] { Item() }, 0, booked, second, "Credit");
+            Assert.Equal(40m, (await site.Json($"/RSale/getCustomerRecord?cid={booked}")).GetProperty("Balance").GetDecimal());
+            await site.Json("/RSale/DeletePreviousInvoice", new { model = new { SaleID = id, CCode = booked, CustomerName = second } });
+        }
+
         [Theory, InlineData("Sale"), InlineData("RSale")]
         public async Task ListsExportAndReportFindTheInvoiceByDatesAndCustomer(string c)
         {
@@ -109,7 +124,7 @@ namespace GalsaRa.Tests
 
             var report = await site.Get($"/{c}/SaleReport?dt1={day}&dt2={day}");
             Assert.Matches($"<td>{item.Item1}</td>.*<td>3.00</td></tr>", report);
-            if (c == "Sale") Assert.Contains("Total sale: 35.00", report);
+            if (c == "Sale") Assert.Contains("Total sale: 35.00", report); else Assert.DoesNotContain("Total sale:", report);
             await site.Json($"/{c}/DeletePreviousInvoice", new { model = new { SaleID = id, CCode = code, CustomerName = name } });
         }
     }

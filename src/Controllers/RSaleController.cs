@@ -124,9 +124,9 @@ namespace GalsaRa.Controllers
                 }
                 UpdateInvoiceItems(order, model);
                 UpdateStockAdjustmentModel(order);
+                updateBook(model, paymode);
+                updateCustomer(model);
             }
-            updateBook(model, paymode);
-            updateCustomer(model);
 
             return Json("", JsonRequestBehavior.AllowGet);
         }
