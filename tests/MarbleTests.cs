@@ -78,7 +78,7 @@ namespace GalsaRa.Tests
         {
             var (no, _, _) = await NewSale();
             var lines = await Lines("MSale", no);
-            await site.Json("/MSale/Delete/" + lines[1].GetProperty("Id").GetInt64());
+            await site.Delete("/MSale/Index", "/MSale/Delete/" + lines[1].GetProperty("Id").GetInt64());
             var after = await Lines("MSale", no);
             Assert.Equal(lines[0].GetProperty("Id").GetInt64(), after.EnumerateArray().Single().GetProperty("Id").GetInt64());
         }
@@ -87,7 +87,7 @@ namespace GalsaRa.Tests
         public async Task InvoiceIsDeletedWithItsLines()
         {
             var (no, _, _) = await NewSale();
-            await site.Json("/MSale/DeletePreviousInvoice", new { SaleID = no });
+            await site.Delete("/MSale/Index", "/MSale/DeletePreviousInvoice", ("SaleID", no));
             Assert.Equal("", await Raw("/MSale/getInvIdNo?cid=" + no));
             Assert.Equal(0, (await Lines("MSale", no)).GetArrayLength());
         }
@@ -114,7 +114,7 @@ namespace GalsaRa.Tests
             Assert.Equal(300m, found.GetProperty("NetBalance").GetDecimal());
             // No action reads ledger lines back: count them in the database.
             Assert.Equal(4m, Convert.ToDecimal(Site.Query("SELECT SUM(IssueQty) FROM Tbl_SaleInvoiceItemMarbelLedger WHERE SaleID = @s", ("@s", no))));
-            await site.Json("/SaleLedger/DeletePreviousInvoice", new { SaleID = no });
+            await site.Delete("/SaleLedger/Index", "/SaleLedger/DeletePreviousInvoice", ("SaleID", no));
             Assert.Equal(0, (await site.Json("/SaleLedger/SaleList", search)).GetArrayLength());
             Assert.Equal(0, Convert.ToInt32(Site.Query("SELECT COUNT(*) FROM Tbl_SaleInvoiceItemMarbelLedger WHERE SaleID = @s", ("@s", no))));
         }

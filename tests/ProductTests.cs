@@ -56,7 +56,10 @@ namespace GalsaRa.Tests
             Assert.Contains(name + "b", Row(list, code.ToString()));
             Assert.Equal(new[] { "8.00", k == "P" ? "8.00" : "" }, (await Stock(k, code)).TakeLast(2));
 
-            Assert.Null(Row(await site.Get($"/Product/{k}ItemDelete?Id={Id(row)}"), code.ToString()));
+            // A plain GET, such as a link from another site, deletes nothing; the list's form post does.
+            await site.Http.GetAsync($"/Product/{k}ItemDelete?Id={Id(row)}");
+            Assert.NotNull(Row(await site.Get($"/Product/{k}ItemList"), code.ToString()));
+            Assert.Null(Row(await site.Delete($"/Product/{k}ItemList", $"/Product/{k}ItemDelete?Id={Id(row)}"), code.ToString()));
         }
 
         [Fact]
@@ -68,7 +71,7 @@ namespace GalsaRa.Tests
             Assert.Equal("6.00", row[4]);
             var list = await site.Post("/Product/RItem", Form(await site.Get("/Product/RItem?Id=" + Id(row)), ("PackQty", 12)));
             Assert.Equal(new[] { "22", "s", "12.00", "1.00" }, Row(list, "11</td><td>" + name)[2..6]);
-            Assert.Null(Row(await site.Get("/Product/RItemDelete?Id=" + Id(row)), "11</td><td>" + name));
+            Assert.Null(Row(await site.Delete("/Product/RItemList", "/Product/RItemDelete?Id=" + Id(row)), "11</td><td>" + name));
         }
 
         [Fact]
@@ -84,7 +87,7 @@ namespace GalsaRa.Tests
             var row = await Adjustment("Stock", code, "2031-01-02");
             await Adjust("Stock", long.Parse(Id(row)), code, 0, 3, "2031-01-02");
             Assert.Equal("12.00", (await Stock("P", code))[^1]);
-            await site.Get($"/Product/SADelete?Id={Id(row)}&Barcode={code}&BatchNo=B{code}");
+            await site.Delete($"/Product/StockAdjustmentList?Barcode={code}&fdate=2031-01-01&ldate=2031-01-03", $"/Product/SADelete?Id={Id(row)}&Barcode={code}&BatchNo=B{code}");
             Assert.Equal("15.00", (await Stock("P", code))[^1]);
             Assert.Null(await Adjustment("Stock", code, "2031-01-02"));
         }
@@ -99,7 +102,7 @@ namespace GalsaRa.Tests
             var row = await Adjustment("SaleItem", code, "2031-01-02");
             await Adjust("SaleItem", long.Parse(Id(row)), code, 0, 1, "2031-01-02");
             Assert.Equal("3.00", (await Stock("S", code))[^1]);
-            await site.Get($"/Product/SIADelete?Id={Id(row)}&Barcode={code}");
+            await site.Delete($"/Product/SaleItemAdjustmentList?Barcode={code}&fdate=2031-01-01&ldate=2031-01-03", $"/Product/SIADelete?Id={Id(row)}&Barcode={code}");
             Assert.Equal("4.00", (await Stock("S", code))[^1]);
             var item = Id(Row(await site.Get("/Product/SItemList"), code.ToString()));
             await site.Post("/Product/SItem", Form(await site.Get("/Product/SItem?Id=" + item), ("Item", "edited")));

@@ -102,7 +102,7 @@ namespace GalsaRa.Tests
             Assert.Equal(12, await Stock(a.Item2));
 
             var lineB = (await Lines(poid)).Single(l => l.GetProperty("Barcode").GetInt32() == b.Item1);
-            await site.Json("/Purchase/Delete/" + lineB.GetProperty("Id").GetInt64());
+            await site.Delete("/Purchase/Index", "/Purchase/Delete/" + lineB.GetProperty("Id").GetInt64());
             Assert.Equal(5, await Stock(b.Item2));
             await Save(poid, new[] { Line(poid, a, 7) }, 35, 0, id);
             Assert.Single(await Lines(poid));
@@ -115,7 +115,7 @@ namespace GalsaRa.Tests
             var item = Item();
             var poid = await NewPoid();
             await Save(poid, new[] { Line(poid, item, 8) }, 40, 10);
-            await site.Json("/Purchase/DeletePreviousInvoice", new { POID = poid, VCode = vcode, VendorName = vendor });
+            await site.Delete("/Purchase/Index", "/Purchase/DeletePreviousInvoice", ("POID", poid), ("VCode", vcode), ("VendorName", vendor));
             Assert.Null(await Invoice(poid));
             Assert.Equal(5, await Stock(item.Item2));
             Assert.Equal(new[] { 0m, 0m, 0m }, await Book());
@@ -132,6 +132,9 @@ namespace GalsaRa.Tests
             Assert.Contains(cell, await site.Get("/Purchase/List?vcode=" + vcode + "&dt1=2031-03-01&dt2=2031-03-31"));
             Assert.DoesNotContain(cell, await site.Get("/Purchase/List?vcode=" + vcode + "&dt1=2031-04-01&dt2=2031-04-30"));
             Assert.Contains(cell, await site.Get("/Purchase/List?vcode=0&dt1=2031-03-15&dt2=2031-03-15"));
+            // With no vendor code the dates still filter.
+            Assert.Contains(cell, await site.Get("/Purchase/List?dt1=2031-03-15&dt2=2031-03-15"));
+            Assert.DoesNotContain(cell, await site.Get("/Purchase/List?dt1=2031-04-01&dt2=2031-04-30"));
 
             var search = new { VCode = vcode, VendorName = vendor, Date = "2031-03-01", DDate = "2031-03-31" };
             Assert.Equal(poid, (await site.Json("/Purchase/PoList", search)).EnumerateArray().Single().GetProperty("POID").GetInt64());

@@ -59,10 +59,13 @@ namespace GalsaRa.Tests
             Assert.Equal(105m, (await Invoice(c, id)).GetProperty("NetTotal").GetDecimal());
             Assert.Matches($"<td>{items[0].Item1}</td>.*<td>5.00</td></tr>", await site.Get($"/{c}/SaleReport"));
 
-            await site.Json($"/{c}/Delete/{lines[1].GetProperty("Id").GetInt64()}");
+            // A plain GET, such as a link from another site, deletes nothing; the page's form post does.
+            await site.Http.GetAsync($"/{c}/Delete/{lines[1].GetProperty("Id").GetInt64()}");
+            Assert.Equal(2, (await Lines(c, id)).GetArrayLength());
+            await site.Delete($"/{c}/Index", $"/{c}/Delete/{lines[1].GetProperty("Id").GetInt64()}");
             Assert.Equal(1, (await Lines(c, id)).GetArrayLength());
             Assert.Equal(100m, await Stock(items[1]));
-            await site.Json($"/{c}/DeletePreviousInvoice", new { model = new { SaleID = id } });
+            await site.Delete($"/{c}/Index", $"/{c}/DeletePreviousInvoice", ("SaleID", id));
             Assert.Equal("", await site.Get($"/{c}/getInvIdNo?cid={id}"));
             Assert.Equal(0, (await Lines(c, id)).GetArrayLength());
             Assert.Equal(100m, await Stock(items[0]));
@@ -84,7 +87,7 @@ namespace GalsaRa.Tests
             await Book(40, 40);
             await Save("RSale", id, "2024-03-01", 4, item, (await Invoice("RSale", id)).GetProperty("Id").GetInt64(), code, name, "Credit");
             await Book(0, 40);
-            await site.Json("/RSale/DeletePreviousInvoice", new { model = new { SaleID = id, CCode = code, CustomerName = name } });
+            await site.Delete("/RSale/Index", "/RSale/DeletePreviousInvoice", ("SaleID", id), ("CCode", code), ("CustomerName", name));
             await Book(0, 0);
         }
 
@@ -100,7 +103,7 @@ namespace GalsaRa.Tests
             Assert.Equal(id, (await site.Json("/RSale/getSaleId")).GetInt64());
             await Save("RSale", id, "2024-03-01", 4, new[] { Item() }, 0, booked, second, "Credit");
             Assert.Equal(40m, (await site.Json($"/RSale/getCustomerRecord?cid={booked}")).GetProperty("Balance").GetDecimal());
-            await site.Json("/RSale/DeletePreviousInvoice", new { model = new { SaleID = id, CCode = booked, CustomerName = second } });
+            await site.Delete("/RSale/Index", "/RSale/DeletePreviousInvoice", ("SaleID", id), ("CCode", booked), ("CustomerName", second));
         }
 
         [Theory, InlineData("Sale"), InlineData("RSale")]
@@ -125,7 +128,7 @@ namespace GalsaRa.Tests
             var report = await site.Get($"/{c}/SaleReport?dt1={day}&dt2={day}");
             Assert.Matches($"<td>{item.Item1}</td>.*<td>3.00</td></tr>", report);
             if (c == "Sale") Assert.Contains("Total sale: 35.00", report); else Assert.DoesNotContain("Total sale:", report);
-            await site.Json($"/{c}/DeletePreviousInvoice", new { model = new { SaleID = id, CCode = code, CustomerName = name } });
+            await site.Delete($"/{c}/Index", $"/{c}/DeletePreviousInvoice", ("SaleID", id), ("CCode", code), ("CustomerName", name));
         }
     }
 }

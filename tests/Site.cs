@@ -62,6 +62,10 @@ namespace GalsaRa.Tests
         public static string Token(string page) =>
             Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
+        /// <summary>Posts a delete as the pages do: a form with the anti-forgery token of the page that offers it.</summary>
+        public async Task<string> Delete(string page, string path, params (string, object)[] fields) =>
+            await Post(path, fields.Append(("__RequestVerificationToken", Token(await Get(page)))).ToArray());
+
         /// <summary>Runs parameterized SQL through the stand-in; returns the first column of the first row.</summary>
         public static object Query(string sql, params (string, object)[] parameters)
         {

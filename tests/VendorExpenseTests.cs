@@ -39,7 +39,7 @@ namespace GalsaRa.Tests
             v = await Find("/Vendor/getVendor", "Id", id);
             Assert.Equal(("New", "F2", 2m, "2031-01-01"), (v.GetProperty("Address").GetString(), v.GetProperty("FactoryName").GetString(), v.GetProperty("Balance").GetDecimal(), v.GetProperty("Date").GetString()));
 
-            Assert.DoesNotContain(name, await site.Get("/Vendor/Delete?Id=" + id));
+            Assert.DoesNotContain(name, await site.Delete("/Vendor/Index", "/Vendor/Delete?Id=" + id));
         }
 
         [Fact]
@@ -62,7 +62,7 @@ namespace GalsaRa.Tests
 
             await Entry(long.Parse(Id("goods")), "goods", 0, 300);
             Assert.Equal((100m, 300m, 200m), await Totals());
-            await site.Get($"/Vendor/VendorBookD?Id={Id("paid")}&VCode={code}&VendorName={name}");
+            await site.Delete($"/Vendor/VendorBookList?dt1=2031-02-01&dt2=2031-02-28&code={code}", $"/Vendor/VendorBookD?Id={Id("paid")}&VCode={code}&VendorName={name}");
             Assert.Equal((0m, 300m, 300m), await Totals());
         }
 
@@ -76,7 +76,7 @@ namespace GalsaRa.Tests
             Assert.Equal(max + 1, (await Find("/Expense/getAccount", "AccountName", first)).GetProperty("AccountCode").GetInt64());
             var b = await Find("/Expense/getAccount", "AccountName", second);
             Assert.Equal(max + 2, b.GetProperty("AccountCode").GetInt64());
-            var page = await site.Get("/Expense/Delete?Id=" + b.GetProperty("Id"));
+            var page = await site.Delete("/Expense/Account", "/Expense/Delete?Id=" + b.GetProperty("Id"));
             Assert.Contains("Delete Account Successfully!", page);
             Assert.DoesNotContain(second, page);
         }
@@ -100,7 +100,7 @@ namespace GalsaRa.Tests
             Assert.DoesNotContain(person, await site.Get($"/Expense/ListReport?acc={code + 1}&dt1=2031-04-01&dt2=2031-04-30"));
             Assert.Contains(person, await site.Get($"/Expense/NameListReport?acc={person.ToLower()}&dt1=2031-04-01&dt2=2031-04-30"));
             Assert.DoesNotContain($"<td>{person}</td>", await site.Get($"/Expense/NameListReport?acc={person}&dt1=2031-05-01&dt2=2031-05-30"));
-            Assert.DoesNotContain(person, await site.Get("/Expense/DeleteExp?ID=" + id));
+            Assert.DoesNotContain(person, await site.Delete("/Expense/List?dt1=2031-04-05&dt2=2031-04-05", "/Expense/DeleteExp?ID=" + id));
         }
 
         [Fact]
@@ -121,7 +121,11 @@ namespace GalsaRa.Tests
             Assert.Equal(2, Regex.Matches(await site.Get("/TblExpense/ExpenseReport?" + range), who).Count);
             Assert.DoesNotContain(who, await site.Get("/TblExpense/ExpenseReport?dt1=2031-07-01&dt2=2031-07-30"));
 
-            await site.Get("/TblExpense/Delete?ID=" + Regex.Match(debit, who + ".*?Index/(\\d+)").Groups[1].Value);
+            var delete = "/TblExpense/Delete?ID=" + Regex.Match(debit, who + ".*?Index/(\\d+)").Groups[1].Value;
+            // A plain GET, such as a link from another site, deletes nothing; the report's form post does.
+            await site.Http.GetAsync(delete);
+            Assert.Equal(2, Regex.Matches(await site.Get("/TblExpense/ExpenseReport?" + range), who).Count);
+            await site.Delete("/TblExpense/ExpenseReport?" + range, delete);
             Assert.Single(Regex.Matches(await site.Get("/TblExpense/ExpenseReport?" + range), who));
         }
     }

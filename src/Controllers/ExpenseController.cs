@@ -49,15 +49,18 @@ namespace GalsaRa.Controllers
 
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int? Id)
         {
 
-            SqlConnection Msconn = new SqlConnection(MSMS);
-            Msconn.Open();
-            SqlCommand cmd = new SqlCommand("Delete From TblInOutAccount Where Id=@Id", Msconn);
-            cmd.Parameters.AddWithValue("@Id", (object)Id ?? DBNull.Value);
-            cmd.ExecuteNonQuery();
-            Msconn.Close();
+            using (SqlConnection Msconn = new SqlConnection(MSMS))
+            {
+                Msconn.Open();
+                SqlCommand cmd = new SqlCommand("Delete From TblInOutAccount Where Id=@Id", Msconn);
+                cmd.Parameters.AddWithValue("@Id", (object)Id ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
+                Msconn.Close();
+            }
             string msg = "Delete Account Successfully!";
             return RedirectToAction("Account", new { msg = msg });
         }
@@ -105,6 +108,7 @@ namespace GalsaRa.Controllers
 
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeleteExp(int? ID)
         {
 

@@ -64,11 +64,12 @@ namespace GalsaRa.Controllers
             return Json(dt, JsonRequestBehavior.AllowGet);
         }
         //Delete
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult Delete(int ID)
         {
             var result = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).FirstOrDefault();
             var result2 = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).ToList();
-            db.Tbl_SaleInvoiceItemMarbel.Remove(result);
+            if (result != null) db.Tbl_SaleInvoiceItemMarbel.Remove(result);
             db.SaveChanges();
             return Json(JsonRequestBehavior.AllowGet);
         }
@@ -114,23 +115,26 @@ namespace GalsaRa.Controllers
             }
             return Json("", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePreviousInvoice(Tbl_SaleInvoice model)
         {
-            SqlConnection _con = new SqlConnection(MSMS);
-            _con.Open();
-            SqlCommand _cmd = new SqlCommand("Delete From Tbl_SaleInvoice Where SaleID=@SaleID", _con);
-            _cmd.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
-            SqlCommand _cmd1 = new SqlCommand("Delete From Tbl_SaleInvoiceItemMarbel Where SaleID=@SaleID", _con);
-            _cmd1.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
-            _cmd.ExecuteNonQuery();
-            _cmd1.ExecuteNonQuery();
-            _con.Close();
+            using (SqlConnection _con = new SqlConnection(MSMS))
+            {
+                _con.Open();
+                SqlCommand _cmd = new SqlCommand("Delete From Tbl_SaleInvoice Where SaleID=@SaleID", _con);
+                _cmd.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
+                SqlCommand _cmd1 = new SqlCommand("Delete From Tbl_SaleInvoiceItemMarbel Where SaleID=@SaleID", _con);
+                _cmd1.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
+                _cmd.ExecuteNonQuery();
+                _cmd1.ExecuteNonQuery();
+                _con.Close();
+            }
             return Json("", JsonRequestBehavior.AllowGet);
         }
         // Save Invoice Items
         protected void UpdateInvoiceItems(Tbl_SaleInvoiceItemMarbel[] order)
         {
-            if (order.Count() > 0)
+            if (order != null && order.Count() > 0)
             {
                 foreach (var item in order)
                 {

@@ -61,13 +61,15 @@ namespace GalsaRa.Controllers
         public ActionResult Update(int? Id)
         {
             int reacive = 1;
-            SqlConnection up = new SqlConnection(MSMS);
-            up.Open();
-            SqlCommand com = new SqlCommand("Update Tbl_Payment Set Status=@Status Where Id=@Id", up);
-            com.Parameters.AddWithValue("@Status", reacive);
-            com.Parameters.AddWithValue("@Id", Id.HasValue ? (object)Id.Value : DBNull.Value);
-            com.ExecuteNonQuery();
-            up.Close();
+            using (SqlConnection up = new SqlConnection(MSMS))
+            {
+                up.Open();
+                SqlCommand com = new SqlCommand("Update Tbl_Payment Set Status=@Status Where Id=@Id", up);
+                com.Parameters.AddWithValue("@Status", reacive);
+                com.Parameters.AddWithValue("@Id", Id.HasValue ? (object)Id.Value : DBNull.Value);
+                com.ExecuteNonQuery();
+                up.Close();
+            }
             return RedirectToAction("ShareList");
         }
     }

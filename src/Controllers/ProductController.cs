@@ -120,10 +120,11 @@ namespace GalsaRa.Controllers
             var list = db.TblPurchaseItems.ToList();
             return View(list);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult PItemDelete(TblPurchaseItem model)
         {
             var model1 = db.TblPurchaseItems.Find(model.Id);
-            db.TblPurchaseItems.Remove(model1);
+            if (model1 != null) db.TblPurchaseItems.Remove(model1);
             db.SaveChanges();
 
             return RedirectToAction("PItemList");
@@ -212,10 +213,11 @@ namespace GalsaRa.Controllers
             var list = db.TblSaleItems.OrderByDescending(x => x.Id).ToList();
             return View(list);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult SItemDelete(TblSaleItem model)
         {
             var model1 = db.TblSaleItems.Find(model.Id);
-            db.TblSaleItems.Remove(model1);
+            if (model1 != null) db.TblSaleItems.Remove(model1);
             db.SaveChanges();
 
             return RedirectToAction("SItemList");
@@ -292,10 +294,11 @@ namespace GalsaRa.Controllers
             var list = db.TblReceipis.OrderByDescending(x => x.Id).ToList();
             return View(list);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult RItemDelete(TblReceipi model)
         {
             var model1 = db.TblReceipis.Find(model.Id);
-            db.TblReceipis.Remove(model1);
+            if (model1 != null) db.TblReceipis.Remove(model1);
             db.SaveChanges();
 
             return RedirectToAction("RItemList");
@@ -337,10 +340,11 @@ namespace GalsaRa.Controllers
             }
             return View();
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult SADelete(TblStockAdjustment model)
         {
             var model1 = db.TblStockAdjustments.Find(model.Id);
-            db.TblStockAdjustments.Remove(model1);
+            if (model1 != null) db.TblStockAdjustments.Remove(model1);
             db.SaveChanges();
             UpdateStockAdjustment(model);
             return RedirectToAction("StockAdjustmentList");
@@ -465,10 +469,11 @@ namespace GalsaRa.Controllers
 
             return View(stockAdjustments);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult SIADelete(TblSaleItemAdjustment model)
         {
             var model1 = db.TblSaleItemAdjustments.Find(model.Id);
-            db.TblSaleItemAdjustments.Remove(model1);
+            if (model1 != null) db.TblSaleItemAdjustments.Remove(model1);
             db.SaveChanges();
             UpdateSaleItemAdjustment(model);
             return RedirectToAction("SaleItemAdjustmentList");
@@ -613,6 +618,15 @@ namespace GalsaRa.Controllers
                 db.TblStockSoldReports.Add(model);
                 db.SaveChanges();
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -101,11 +101,12 @@ namespace GalsaRa.Controllers
             var obj = db.Tbl_PurchaseInvoiceItem.Where(x => x.POID == model.POID).ToList();
             return Json(obj, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult Delete(int ID)
         {
             var obj = db.Tbl_PurchaseInvoiceItem.Where(x => x.Id == ID).FirstOrDefault();
             var temp = db.Tbl_PurchaseInvoiceItem.Where(x => x.Id == ID).ToList();
-            db.Tbl_PurchaseInvoiceItem.Remove(obj);
+            if (obj != null) db.Tbl_PurchaseInvoiceItem.Remove(obj);
             db.SaveChanges();
             Session["ordercart"] = temp;
             UpdateStockAdjustmentModelSessionCart();
@@ -161,6 +162,7 @@ namespace GalsaRa.Controllers
             }
             return Json("", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePreviousInvoice(Tbl_PurchaseInvoice model)
         {
             var temp = db.Tbl_PurchaseInvoiceItem.Where(x => x.POID == model.POID).ToList();
@@ -190,7 +192,7 @@ namespace GalsaRa.Controllers
 
         protected void UpdateInvoiceItems(Tbl_PurchaseInvoiceItem[] order, Tbl_PurchaseInvoice model)
         {
-            if (order.Count() > 0)
+            if (order != null && order.Count() > 0)
             {
                 foreach (var item in order)
                 {
@@ -234,7 +236,7 @@ namespace GalsaRa.Controllers
         }
         protected void UpdateBatchItems(Tbl_PurchaseInvoiceItem[] order)
         {
-            if (order.Count() > 0)
+            if (order != null && order.Count() > 0)
             {
                 foreach (var item in order)
                 {
@@ -263,7 +265,7 @@ namespace GalsaRa.Controllers
         }
         private void UpdateStockAdjustmentModel(Tbl_PurchaseInvoiceItem[] order)
         {
-            foreach (var items in order)
+            foreach (var items in order ?? new Tbl_PurchaseInvoiceItem[0])
             {
                 var firstVal = db.TblPurchaseItems.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockInHand);
                 var secondVal = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockIn);
@@ -383,7 +385,7 @@ namespace GalsaRa.Controllers
             {
                 list = db.Tbl_PurchaseInvoice.Where(x => x.VCode == vcode).ToList();
             }
-            else if (vcode <= 0 && ((!string.IsNullOrEmpty(dt1)) && (!string.IsNullOrEmpty(dt2))))
+            else if ((vcode ?? 0) <= 0 && ((!string.IsNullOrEmpty(dt1)) && (!string.IsNullOrEmpty(dt2))))
             {
                 DateTime dts1 = Convert.ToDateTime(dt1);
                 DateTime dts2 = Convert.ToDateTime(dt2);

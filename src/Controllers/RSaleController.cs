@@ -71,11 +71,12 @@ namespace GalsaRa.Controllers
             List<Tbl_SaleInvoiceItem> list = db.Tbl_SaleInvoiceItem.Where(x => x.SaleID == model.SaleID).ToList();
             return Json(list, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult Delete(int ID)
         {
             var table = db.Tbl_SaleInvoiceItem.Where(x => x.Id == ID).FirstOrDefault();
             List<Tbl_SaleInvoiceItem> r = db.Tbl_SaleInvoiceItem.Where(x => x.Id == ID).ToList();
-            db.Tbl_SaleInvoiceItem.Remove(table);
+            if (table != null) db.Tbl_SaleInvoiceItem.Remove(table);
             db.SaveChanges();
             Session["ordercart"] = r;
             UpdateStockAdjustmentModelSessionCart();
@@ -130,22 +131,24 @@ namespace GalsaRa.Controllers
 
             return Json("", JsonRequestBehavior.AllowGet);
         }
-        [HttpPost]
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePreviousInvoice(Tbl_SaleInvoice model)
         {
             List<Tbl_SaleInvoiceItem> r = db.Tbl_SaleInvoiceItem.Where(x => x.SaleID == model.SaleID).ToList();
             Session["ordercart"] = r;
-            SqlConnection con = new SqlConnection(MSMS);
-            con.Open();
-            SqlCommand delete = new SqlCommand("Delete From Tbl_SaleInvoice Where SaleID=@SaleID", con);
-            delete.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
-            SqlCommand delete2 = new SqlCommand("Delete From Tbl_SaleInvoiceItem Where SaleID=@SaleID", con);
-            delete2.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
-            SqlCommand delete3 = new SqlCommand("Delete From Tbl_CustomerBook Where SaleID=@SaleID", con);
-            delete3.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
-            delete.ExecuteNonQuery();
-            delete2.ExecuteNonQuery();
-            delete3.ExecuteNonQuery(); con.Close();
+            using (SqlConnection con = new SqlConnection(MSMS))
+            {
+                con.Open();
+                SqlCommand delete = new SqlCommand("Delete From Tbl_SaleInvoice Where SaleID=@SaleID", con);
+                delete.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
+                SqlCommand delete2 = new SqlCommand("Delete From Tbl_SaleInvoiceItem Where SaleID=@SaleID", con);
+                delete2.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
+                SqlCommand delete3 = new SqlCommand("Delete From Tbl_CustomerBook Where SaleID=@SaleID", con);
+                delete3.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
+                delete.ExecuteNonQuery();
+                delete2.ExecuteNonQuery();
+                delete3.ExecuteNonQuery(); con.Close();
+            }
 
             UpdateStockAdjustmentModelSessionCart();
 
@@ -159,7 +162,7 @@ namespace GalsaRa.Controllers
         }
         protected void UpdateInvoiceItems(Tbl_SaleInvoiceItem[] order, Tbl_SaleInvoice model)
         {
-            if (order.Count() > 0)
+            if (order != null && order.Count() > 0)
             {
                 foreach (var item in order)
                 {
@@ -210,7 +213,7 @@ namespace GalsaRa.Controllers
         }
         private void UpdateStockAdjustmentModel(Tbl_SaleInvoiceItem[] order)
         {
-            foreach (var item in order)
+            foreach (var item in order ?? new Tbl_SaleInvoiceItem[0])
             {
                 var totalpurchaseqty = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockInHand);
 

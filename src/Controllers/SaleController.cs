@@ -103,12 +103,13 @@ namespace GalsaRa.Controllers
             var e = db.Tbl_SaleInvoiceItem.Where(x => x.SaleID == model.SaleID).ToList();
             return Json(e, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult Delete(int ID)
         {
             Tbl_SaleInvoiceItem objEntity = db.Tbl_SaleInvoiceItem.FirstOrDefault(x => x.Id == ID);
             var carts = db.Tbl_SaleInvoiceItem.Where(x => x.Id == ID).ToList();
            
-            db.Tbl_SaleInvoiceItem.Remove(objEntity);
+            if (objEntity != null) db.Tbl_SaleInvoiceItem.Remove(objEntity);
             db.SaveChanges();
             Session["ordercart"] = carts;
             UpdateStockAdjustmentModelSessionCart();
@@ -158,6 +159,7 @@ namespace GalsaRa.Controllers
             }
             return Json("", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePreviousInvoice(Tbl_SaleInvoice model)
         {
             var carts = db.Tbl_SaleInvoiceItem.Where(x => x.SaleID == model.SaleID).ToList();

@@ -71,11 +71,12 @@ namespace GalsaRa.Controllers
             var result = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.SaleID == model.SaleID).ToList();
             return Json(result, JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult Delete(int ID)
         {
             Tbl_SaleInvoiceItemMarbel res = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).FirstOrDefault();
             var a = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).ToList();
-            db.Tbl_SaleInvoiceItemMarbel.Remove(res);
+            if (res != null) db.Tbl_SaleInvoiceItemMarbel.Remove(res);
             db.SaveChanges();
             return Json(JsonRequestBehavior.AllowGet);
         }
@@ -114,23 +115,26 @@ namespace GalsaRa.Controllers
             UpdateInvoiceItems(order);
             return Json("", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePreviousInvoice(Tbl_SaleInvoice model)
         {
-            SqlConnection conn = new SqlConnection(MSMS);
-            conn.Open();
-            SqlCommand cmd = new SqlCommand("Delete From Tbl_SaleInvoiceLedger Where SaleID=@SaleID", conn);
-            cmd.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
-            SqlCommand cmdd = new SqlCommand("Delete From Tbl_SaleInvoiceItemMarbelLedger Where SaleID=@SaleID", conn);
-            cmdd.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
-            cmd.ExecuteNonQuery();
-            cmdd.ExecuteNonQuery();
-            conn.Close();
+            using (SqlConnection conn = new SqlConnection(MSMS))
+            {
+                conn.Open();
+                SqlCommand cmd = new SqlCommand("Delete From Tbl_SaleInvoiceLedger Where SaleID=@SaleID", conn);
+                cmd.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
+                SqlCommand cmdd = new SqlCommand("Delete From Tbl_SaleInvoiceItemMarbelLedger Where SaleID=@SaleID", conn);
+                cmdd.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
+                cmdd.ExecuteNonQuery();
+                conn.Close();
+            }
             return Json("", JsonRequestBehavior.AllowGet);
         }
 
         protected void UpdateInvoiceItems(Tbl_SaleInvoiceItemMarbelLedger[] order)
         {
-            if (order.Count() > 0)
+            if (order != null && order.Count() > 0)
             {
                 foreach (Tbl_SaleInvoiceItemMarbelLedger item in order)
                 {

@@ -85,17 +85,20 @@ namespace GalsaRa.Controllers
             db.SaveChanges();
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int? ID)
         {
-            SqlConnection con = new SqlConnection(MSMS);
+            using (SqlConnection con = new SqlConnection(MSMS))
+            {
 
-            con.Open();
-            SqlCommand cmd = new SqlCommand("Delete from TblExpense Where Id=@Id", con);
-            cmd.Parameters.AddWithValue("@Id", (object)ID ?? DBNull.Value);
-            cmd.ExecuteNonQuery();
+                con.Open();
+                SqlCommand cmd = new SqlCommand("Delete from TblExpense Where Id=@Id", con);
+                cmd.Parameters.AddWithValue("@Id", (object)ID ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
 
 
-            con.Close();
+                con.Close();
+            }
             return RedirectToAction("ExpenseReport");
         }
 

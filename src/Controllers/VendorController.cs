@@ -91,6 +91,7 @@ namespace GalsaRa.Controllers
                         ModelState.Clear();
                         model = null;
                         msg = "Vendor Created successfully!";
+                        TempData["msg"] = msg;
 
                         return RedirectToAction("Create");
                     }
@@ -108,10 +109,11 @@ namespace GalsaRa.Controllers
             return View();
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(Tbl_Vendor model)
         {
             Tbl_Vendor allocation = db.Tbl_Vendor.Find(model.Id);
-            db.Tbl_Vendor.Remove(allocation);
+            if (allocation != null) db.Tbl_Vendor.Remove(allocation);
             db.SaveChanges();
             return RedirectToAction("Index");
         }
@@ -176,11 +178,12 @@ namespace GalsaRa.Controllers
 
             return View();
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult VendorBookD(Tbl_VendorBook model)
         {
 
             Tbl_VendorBook allocation = db.Tbl_VendorBook.Find(model.Id);
-            db.Tbl_VendorBook.Remove(allocation);
+            if (allocation != null) db.Tbl_VendorBook.Remove(allocation);
             db.SaveChanges();
 
 
@@ -197,19 +200,21 @@ namespace GalsaRa.Controllers
             decimal bal = Convert.ToDecimal(Convert.ToDecimal(cre) - Convert.ToDecimal(deb));
 
 
-            SqlConnection con = new SqlConnection(MSMS);
+            using (SqlConnection con = new SqlConnection(MSMS))
+            {
 
-            con.Open();
-            SqlCommand cmd = new SqlCommand("Update Tbl_Vendor Set Debit=@Debit,Credit=@Credit,Balance=@Balance Where VCode=@VCode AND VendorName=@VendorName", con);
-            cmd.Parameters.AddWithValue("@Debit", deb);
-            cmd.Parameters.AddWithValue("@Credit", cre);
-            cmd.Parameters.AddWithValue("@Balance", bal);
-            cmd.Parameters.AddWithValue("@VCode", (object)model.VCode ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@VendorName", (object)model.VendorName ?? DBNull.Value);
-            cmd.ExecuteNonQuery();
+                con.Open();
+                SqlCommand cmd = new SqlCommand("Update Tbl_Vendor Set Debit=@Debit,Credit=@Credit,Balance=@Balance Where VCode=@VCode AND VendorName=@VendorName", con);
+                cmd.Parameters.AddWithValue("@Debit", deb);
+                cmd.Parameters.AddWithValue("@Credit", cre);
+                cmd.Parameters.AddWithValue("@Balance", bal);
+                cmd.Parameters.AddWithValue("@VCode", (object)model.VCode ?? DBNull.Value);
+                cmd.Parameters.AddWithValue("@VendorName", (object)model.VendorName ?? DBNull.Value);
+                cmd.ExecuteNonQuery();
 
 
-            con.Close();
+                con.Close();
+            }
 
 
         }
