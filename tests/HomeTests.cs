@@ -7,8 +7,10 @@ namespace GalsaRa.Tests
 {
     public class HomeTests
     {
-        /// <summary>Registers a new user and returns its name (the password is "Pass" + name).</summary>
-        public static async Task<string> Register(Site site)
+        /// <summary>The first account: the test run's database starts empty, so it is registered without signing in.</summary>
+        static readonly Lazy<Task<string>> First = new Lazy<Task<string>>(() => Add(new Site()));
+
+        static async Task<string> Add(Site site)
         {
             var name = Site.Unique("user");
             var page = await site.Post("/Home/Registration", ("Username", name), ("Password", "Pass" + name), ("CNIC", "1"), ("Mobile", "2"), ("Address", "Street"), ("Role", "Admin"), ("Salary", "100"));
@@ -16,12 +18,22 @@ namespace GalsaRa.Tests
             return name;
         }
 
+        static Task<string> SignIn(Site site, string name, string password = null) =>
+            site.Post("/Home/Login", ("Username", name), ("Password", password ?? "Pass" + name));
+
+        /// <summary>Signs the client in as the first account, registers a new user and returns its name (the password is "Pass" + name).</summary>
+        public static async Task<string> Register(Site site)
+        {
+            await SignIn(site, await First.Value);
+            return await Add(site);
+        }
+
         /// <summary>A client signed in as a newly registered user.</summary>
         public static async Task<Site> SignedIn()
         {
             var site = new Site();
             var name = await Register(site);
-            Assert.Contains("<table>", await site.Post("/Home/Login", ("Username", name), ("Password", "Pass" + name)));
+            Assert.Contains("<table>", await SignIn(site, name));
             return site;
         }
 
@@ -33,8 +45,11 @@ namespace GalsaRa.Tests
         {
             var site = new Site();
             var name = await Register(site);
-            var home = await site.Post("/Home/Login", ("Username", name.ToUpperInvariant()), ("Password", "Pass" + name));
+            var home = await SignIn(site, name.ToUpperInvariant(), "Pass" + name);
             Assert.Contains("Today's purchase invoices", home);
+            // The password is kept only as a salted hash.
+            var stored = (string)Site.Query("SELECT Password FROM Tbl_Register WHERE Username = @u", ("@u", name));
+            Assert.DoesNotContain("Pass" + name, stored);
             Assert.NotNull(site.Cookies.GetCookies(new Uri(Site.Url))["userInfo"]);
             var login = await site.Get("/Home/Logout");
             Assert.Contains("<h2>Login</h2>", login);
@@ -45,8 +60,8 @@ namespace GalsaRa.Tests
         [Fact]
         public async Task SignInRefusesWrongOrMiscasedPassword()
         {
+            var name = await Register(new Site());
             var site = new Site();
-            var name = await Register(site);
             foreach (var password in new[] { "wrong", ("Pass" + name).ToUpperInvariant() })
             {
                 Assert.Contains("Invalid Username or Password", await site.Post("/Home/Login", ("Username", name), ("Password", password)));
@@ -61,9 +76,14 @@ namespace GalsaRa.Tests
             var name = await Register(site);
             var id = UserId(await site.Get("/Home/Reg_Details"), name);
             Assert.Contains("value=\"Street\"", await site.Get("/Home/EditReg/" + id));
-            var list = await site.Post("/Home/EditReg/" + id, ("Username", name), ("Password", "x"), ("CNIC", "1"), ("Mobile", "2"), ("Address", "Road" + name), ("Role", "Clerk"));
+            var list = await site.Post("/Home/EditReg/" + id, ("Username", name), ("Password", ""), ("CNIC", "1"), ("Mobile", "2"), ("Address", "Road" + name), ("Role", "Clerk"));
             Assert.Contains("<td>Road" + name + "</td><td>Clerk</td>", list);
-            Assert.DoesNotContain(name, await site.Get("/Home/Reg_Delete/" + id));
+            // A blank password keeps the old one; a new one replaces it.
+            Assert.Contains("<table>", await SignIn(new Site(), name));
+            await site.Post("/Home/EditReg/" + id, ("Username", name), ("Password", "x"), ("Role", "Clerk"));
+            Assert.Contains("Invalid Username or Password", await SignIn(new Site(), name));
+            Assert.Contains("<table>", await SignIn(new Site(), name, "x"));
+            Assert.DoesNotContain(name, await site.Delete("/Home/Reg_Details", "/Home/Reg_Delete/" + id));
         }
 
         [Fact]
@@ -74,6 +94,24 @@ namespace GalsaRa.Tests
             var page = await site.Post("/Home/Registration", ("Username", name.ToUpperInvariant()), ("Password", "other"), ("Role", "Admin"));
             Assert.Contains("This Record Already Exist", page);
             Assert.Single(Regex.Matches(await site.Get("/Home/Reg_Details"), "<td>" + name + "</td>", RegexOptions.IgnoreCase));
+        }
+
+        [Fact]
+        public async Task WithoutSigningInNoOneOpensTheDashboardOrRegistersChangesOrDeletesAccounts()
+        {
+            var name = await Register(new Site());
+            var id = UserId(await new Site().Get("/Home/Reg_Details"), name);
+            var site = new Site();
+            site.Cookies.Add(new Uri(Site.Url), new Cookie("userInfo", "UserName=" + name + "&role=Admin"));
+            Assert.Contains("<h2>Login</h2>", await site.Get("/Home/Home"));
+            var other = Site.Unique("user");
+            Assert.Contains("<h2>Login</h2>", await site.Post("/Home/Registration", ("Username", other), ("Password", "p"), ("Role", "Admin")));
+            Assert.Contains("<h2>Login</h2>", await site.Post("/Home/EditReg/" + id, ("Username", name), ("Password", "p"), ("Role", "Clerk")));
+            await site.Delete("/Home/Reg_Details", "/Home/Reg_Delete/" + id);
+            var list = await site.Get("/Home/Reg_Details");
+            Assert.DoesNotContain(other, list);
+            Assert.Contains("<td>" + name + "</td>", list);
+            Assert.Contains("<table>", await SignIn(new Site(), name));
         }
 
         static decimal Figure(string page, string label) =>

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Linq;
 using System.Web;
+using System.Web.Helpers;
 using System.Web.Mvc;
 using GalsaRa.Models;
 using System.Data.SqlClient;
@@ -34,14 +35,14 @@ namespace GalsaRa.Controllers
 
             SqlConnection conn = new SqlConnection(MSMS);
             conn.Open();
-            SqlDataAdapter adapter = new SqlDataAdapter("select Username,Password from Tbl_Register where Username=@Username AND Password=@Password collate SQL_Latin1_General_CP1_CS_AS ", conn);
+            SqlDataAdapter adapter = new SqlDataAdapter("select Username,Password from Tbl_Register where Username=@Username", conn);
             adapter.SelectCommand.Parameters.AddWithValue("@Username", model.Username ?? "");
-            adapter.SelectCommand.Parameters.AddWithValue("@Password", (object)model.Password ?? "");
 
             DataTable d1 = new DataTable();
             adapter.Fill(d1);
+            conn.Close();
 
-            if (d1.Rows.Count > 0)
+            if (d1.Rows.Cast<DataRow>().Any(x => x["Password"] is string hash && Crypto.VerifyHashedPassword(hash, model.Password ?? "")))
 
             {
                 Session["user"] = model.Username;
@@ -68,7 +69,7 @@ namespace GalsaRa.Controllers
             Response.Cache.SetCacheability(HttpCacheability.NoCache);
             Response.Cache.SetNoStore();
             var cookie = Request.Cookies["userInfo"];
-            if (cookie == null)
+            if (cookie == null || Session["user"] == null)
             {
                  return RedirectToAction("Login", "Home");
             }
@@ -99,6 +100,10 @@ namespace GalsaRa.Controllers
         [HttpPost]
         public ActionResult Registration(Tbl_Register model)
         {
+            if (Session["user"] == null && db.Tbl_Register.Any())
+            {
+                return RedirectToAction("Login");
+            }
             SqlConnection conn = new SqlConnection(MSMS);
             conn.Open();
             SqlDataAdapter adapter = new SqlDataAdapter("select Username from Tbl_Register where Username=@Username",conn);
@@ -106,6 +111,7 @@ namespace GalsaRa.Controllers
 
             DataTable d1 = new DataTable();
             adapter.Fill(d1);
+            conn.Close();
 
             if (d1.Rows.Count > 0)
 
@@ -120,7 +126,7 @@ namespace GalsaRa.Controllers
 
                     Tbl_Register obj = new Tbl_Register();
                     obj.Username = model.Username;
-                    obj.Password = model.Password;
+                    obj.Password = model.Password == null ? null : Crypto.HashPassword(model.Password);
                     obj.CNIC = model.CNIC;
                     obj.Mobile = model.Mobile;
                     obj.Address = model.Address;
@@ -158,26 +164,32 @@ namespace GalsaRa.Controllers
         [HttpPost]
         public ActionResult EditReg(int? id, Tbl_Register model)
         {
+            if (Session["user"] == null)
+            {
+                return RedirectToAction("Login");
+            }
 
             SqlConnection conn = new SqlConnection(MSMS);
             conn.Open();
             SqlCommand cmd = new SqlCommand("update Tbl_Register set Username=@Username,Password=@Password,CNIC=@CNIC,Mobile=@Mobile,Address=@Address,Role=@Role where Id=@Id",conn);
             cmd.Parameters.AddWithValue("@Username", (object)model.Username ?? "");
-            cmd.Parameters.AddWithValue("@Password", (object)model.Password ?? "");
+            cmd.Parameters.AddWithValue("@Password", string.IsNullOrEmpty(model.Password) ? db.Tbl_Register.Where(x => x.Id == id).Select(x => x.Password).FirstOrDefault() ?? "" : Crypto.HashPassword(model.Password));
             cmd.Parameters.AddWithValue("@CNIC", (object)model.CNIC ?? "");
             cmd.Parameters.AddWithValue("@Mobile", (object)model.Mobile ?? "");
             cmd.Parameters.AddWithValue("@Address", (object)model.Address ?? "");
             cmd.Parameters.AddWithValue("@Role", (object)model.Role ?? "");
             cmd.Parameters.AddWithValue("@Id", (object)id ?? DBNull.Value);
             cmd.ExecuteNonQuery();
+            conn.Close();
 
             return RedirectToAction("Reg_Details");
 
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Reg_Delete(int? id)
         {
 
-            if (id > 0)
+            if (id > 0 && Session["user"] != null)
             {
                 Tbl_Register obj = db.Tbl_Register.Where(x => x.Id == id).FirstOrDefault();
                 if (obj != null) 

@@ -7,7 +7,7 @@ namespace GalsaRa.Models
         public long Id { get; set; }
         public string Username { get; set; }
         /// <summary>
-        /// Password is held as a plain string column.
+        /// Password holds a salted hash of the password, never the password itself.
         /// </summary>
         public string Password { get; set; }
         public string CNIC { get; set; }
