@@ -64,7 +64,7 @@ namespace GalsaRa.Tests
             var site = new Site();
             foreach (var password in new[] { "wrong", ("Pass" + name).ToUpperInvariant() })
             {
-                Assert.Contains("Invalid Username or Password", await site.Post("/Home/Login", ("Username", name), ("Password", password)));
+                Assert.Contains("Invalid Username or Password", await SignIn(site, name, password));
             }
             Assert.Null(site.Cookies.GetCookies(new Uri(Site.Url))["userInfo"]);
         }

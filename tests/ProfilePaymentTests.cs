@@ -19,7 +19,7 @@ namespace GalsaRa.Tests
             long.Parse(Regex.Match(index, "<td>Navbar_Name" + tag + "</td>.*?/TblProfiles/Details/(\\d+)", RegexOptions.Singleline).Groups[1].Value);
 
         static async Task<string> Delete(Site site, long id) =>
-            await site.Post("/TblProfiles/Delete/" + id, ("__RequestVerificationToken", Site.Token(await site.Get("/TblProfiles/Delete/" + id))));
+            await site.Delete("/TblProfiles/Delete/" + id, "/TblProfiles/Delete/" + id);
 
         [Fact]
         public async Task ProfileNamesReachNavbarDashboardAndReceipt()
