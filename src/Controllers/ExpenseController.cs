@@ -10,7 +10,7 @@ namespace GalsaRa.Controllers
 {
     public class ExpenseController : Controller
     {
-        string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         DateTime date = System.DateTime.Now;
         string month = System.DateTime.Now.ToString("M-yyyy");
@@ -53,7 +53,7 @@ namespace GalsaRa.Controllers
         public ActionResult Delete(int? Id)
         {
 
-            using (SqlConnection Msconn = new SqlConnection(MSMS))
+            using (SqlConnection Msconn = new SqlConnection(connectionString))
             {
                 Msconn.Open();
                 SqlCommand cmd = new SqlCommand("Delete From TblInOutAccount Where Id=@Id", Msconn);
@@ -112,7 +112,7 @@ namespace GalsaRa.Controllers
         public ActionResult DeleteExp(int? ID)
         {
 
-            SqlConnection Msconn = new SqlConnection(MSMS);
+            SqlConnection Msconn = new SqlConnection(connectionString);
             Msconn.Open();
             SqlCommand cmd = new SqlCommand("Delete from TblInOutBook Where Id=@Id", Msconn);
             cmd.Parameters.AddWithValue("@Id", (object)ID ?? DBNull.Value);

@@ -13,7 +13,7 @@ namespace GalsaRa.Controllers
     public class HomeController : Controller
     {
 
-        string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         string date = System.DateTime.Now.ToString("MM/dd/yyyy");
         string cdate = System.DateTime.Now.ToString("yyyy-MM-dd");
@@ -33,7 +33,7 @@ namespace GalsaRa.Controllers
         public ActionResult Login(Tbl_Register model)
         {
 
-            SqlConnection conn = new SqlConnection(MSMS);
+            SqlConnection conn = new SqlConnection(connectionString);
             conn.Open();
             SqlDataAdapter adapter = new SqlDataAdapter("select Username,Password from Tbl_Register where Username=@Username", conn);
             adapter.SelectCommand.Parameters.AddWithValue("@Username", model.Username ?? "");
@@ -104,7 +104,7 @@ namespace GalsaRa.Controllers
             {
                 return RedirectToAction("Login");
             }
-            SqlConnection conn = new SqlConnection(MSMS);
+            SqlConnection conn = new SqlConnection(connectionString);
             conn.Open();
             SqlDataAdapter adapter = new SqlDataAdapter("select Username from Tbl_Register where Username=@Username",conn);
             adapter.SelectCommand.Parameters.AddWithValue("@Username", model.Username ?? "");
@@ -169,7 +169,7 @@ namespace GalsaRa.Controllers
                 return RedirectToAction("Login");
             }
 
-            SqlConnection conn = new SqlConnection(MSMS);
+            SqlConnection conn = new SqlConnection(connectionString);
             conn.Open();
             SqlCommand cmd = new SqlCommand("update Tbl_Register set Username=@Username,Password=@Password,CNIC=@CNIC,Mobile=@Mobile,Address=@Address,Role=@Role where Id=@Id",conn);
             cmd.Parameters.AddWithValue("@Username", (object)model.Username ?? "");

@@ -11,7 +11,7 @@ namespace GalsaRa.Controllers
 {
     public class MSaleController : Controller
     {
-        string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         DateTime date = System.DateTime.Now;
         string month = System.DateTime.Now.ToString("M-yyyy");
@@ -118,7 +118,7 @@ namespace GalsaRa.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePreviousInvoice(Tbl_SaleInvoice model)
         {
-            using (SqlConnection _con = new SqlConnection(MSMS))
+            using (SqlConnection _con = new SqlConnection(connectionString))
             {
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Delete From Tbl_SaleInvoice Where SaleID=@SaleID", _con);
@@ -162,7 +162,7 @@ namespace GalsaRa.Controllers
                 var purchIn = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleIn = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 decimal finalString = Convert.ToDecimal((Convert.ToDecimal(purppp) + Convert.ToDecimal(StockAdj) + Convert.ToDecimal(purchIn)) - (Convert.ToDecimal(stockPlus) + Convert.ToDecimal(saleIn)));
-                SqlConnection _con = new SqlConnection(MSMS);
+                SqlConnection _con = new SqlConnection(connectionString);
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", _con);
                 _cmd.Parameters.AddWithValue("@Stock", finalString);
@@ -182,7 +182,7 @@ namespace GalsaRa.Controllers
                 var purchIn = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleIn = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 decimal finalString = Convert.ToDecimal((Convert.ToDecimal(purppp) + Convert.ToDecimal(StockAdj) + Convert.ToDecimal(purchIn)) - (Convert.ToDecimal(stockPlus) + Convert.ToDecimal(saleIn)));
-                SqlConnection _con = new SqlConnection(MSMS);
+                SqlConnection _con = new SqlConnection(connectionString);
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", _con);
                 _cmd.Parameters.AddWithValue("@Stock", finalString);
@@ -199,7 +199,7 @@ namespace GalsaRa.Controllers
             bool itemExists = db.Tbl_CustomerBook.Any(x => x.SaleID == model.SaleID);
             if (itemExists)
             {
-                SqlConnection _con = new SqlConnection(MSMS);
+                SqlConnection _con = new SqlConnection(connectionString);
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Update Tbl_CustomerBook Set Debit=@Debit,Credit=@Credit Where SaleID=@SaleID", _con);
                 _cmd.Parameters.AddWithValue("@Debit", (object)model.Payment ?? DBNull.Value);
@@ -232,7 +232,7 @@ namespace GalsaRa.Controllers
             deb = Convert.ToDecimal((from us in db.Tbl_CustomerBook where us.CCode == model.CCode && us.Customer.Equals(model.CustomerName) select us.Debit).Sum());
             cred = Convert.ToDecimal((from us in db.Tbl_CustomerBook where us.CCode == model.CCode && us.Customer.Equals(model.CustomerName) select us.Credit).Sum());
             balan = Convert.ToDecimal(Convert.ToDecimal(cred) - Convert.ToDecimal(deb));
-            SqlConnection _con = new SqlConnection(MSMS);
+            SqlConnection _con = new SqlConnection(connectionString);
             _con.Open();
             SqlCommand _cmd = new SqlCommand("Update Tbl_Customer Set Debit=@Debit,Credit=@Credit,Balance=@Balance Where CCode=@CCode AND CustomerName=@CustomerName", _con);
             _cmd.Parameters.AddWithValue("@Debit", deb);

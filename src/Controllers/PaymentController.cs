@@ -10,7 +10,7 @@ namespace GalsaRa.Controllers
 {
     public class PaymentController : Controller
     {
-        string MSMS = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         string date = DateTime.Now.ToString("MM/dd/yyyy");
         string month = DateTime.Now.ToString("MM/yyyy");
@@ -61,7 +61,7 @@ namespace GalsaRa.Controllers
         public ActionResult Update(int? Id)
         {
             int reacive = 1;
-            using (SqlConnection up = new SqlConnection(MSMS))
+            using (SqlConnection up = new SqlConnection(connectionString))
             {
                 up.Open();
                 SqlCommand com = new SqlCommand("Update Tbl_Payment Set Status=@Status Where Id=@Id", up);

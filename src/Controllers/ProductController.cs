@@ -11,7 +11,7 @@ namespace GalsaRa.Controllers
 {
     public class ProductController : Controller
     {
-        string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
 
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         string date = DateTime.Now.ToString("MM/dd/yyyy");
@@ -358,7 +358,7 @@ namespace GalsaRa.Controllers
             var saleInvoiceItems = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
             decimal stock = Convert.ToDecimal(Convert.ToDecimal(spStockInHand)+Convert.ToDecimal(stockInAdj)+Convert.ToDecimal(purchaseInvoiceItems) - (Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems)));
 
-            SqlConnection cnn = new SqlConnection(MSMS);
+            SqlConnection cnn = new SqlConnection(connectionString);
             cnn.Open();
             SqlCommand cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", cnn);
             cmd.Parameters.AddWithValue("@Stock", stock);
@@ -376,7 +376,7 @@ namespace GalsaRa.Controllers
             var saleInvoiceItems = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
             decimal stock = Convert.ToDecimal(Convert.ToDecimal(spStockInHand) + Convert.ToDecimal(stockInAdj) + Convert.ToDecimal(purchaseInvoiceItems) - (Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems)));
 
-            SqlConnection cnn = new SqlConnection(MSMS);
+            SqlConnection cnn = new SqlConnection(connectionString);
             cnn.Open();
             SqlCommand cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", cnn);
             cmd.Parameters.AddWithValue("@Stock", stock);
@@ -485,7 +485,7 @@ namespace GalsaRa.Controllers
             var stockOutAdj = db.TblSaleItemAdjustments.Where(x => x.Barcode == model.Barcode).Sum(x => x.StockOut);
             decimal stock = Convert.ToDecimal(Convert.ToDecimal(inStockInHand) + Convert.ToDecimal(stockInAdj) - Convert.ToDecimal(stockOutAdj));
 
-            SqlConnection cnn = new SqlConnection(MSMS);
+            SqlConnection cnn = new SqlConnection(connectionString);
             cnn.Open();
             SqlCommand cmd = new SqlCommand("Update TblSaleItem Set Stock=@Stock Where Barcode=@Barcode", cnn);
             cmd.Parameters.AddWithValue("@Stock", stock);
@@ -515,7 +515,7 @@ namespace GalsaRa.Controllers
         }
         private void EmptyStockReport()
         {
-            SqlConnection cnn = new SqlConnection(MSMS);
+            SqlConnection cnn = new SqlConnection(connectionString);
 
             cnn.Open();
             SqlCommand cmd = new SqlCommand("Delete From TblStockReport", cnn);
@@ -577,7 +577,7 @@ namespace GalsaRa.Controllers
         }
         private void EmptyStockSoldReport()
         {
-            SqlConnection cnn = new SqlConnection(MSMS);
+            SqlConnection cnn = new SqlConnection(connectionString);
 
             cnn.Open();
             SqlCommand cmd = new SqlCommand("Delete From TblStockSoldReport", cnn);

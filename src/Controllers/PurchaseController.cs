@@ -10,7 +10,7 @@ namespace GalsaRa.Controllers
 {
     public class PurchaseController : Controller
     {
-        string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         DateTime date = System.DateTime.Now;
         String month = System.DateTime.Now.ToString("M-yyyy");
@@ -167,7 +167,7 @@ namespace GalsaRa.Controllers
         {
             var temp = db.Tbl_PurchaseInvoiceItem.Where(x => x.POID == model.POID).ToList();
             Session["ordercart"] = temp;
-            SqlConnection con = new SqlConnection(MSMS);
+            SqlConnection con = new SqlConnection(connectionString);
             con.Open();
             SqlCommand cmd = new SqlCommand("Delete From Tbl_PurchaseInvoice Where POID=@POID", con);
             cmd.Parameters.AddWithValue("@POID", DbValue(model.POID));
@@ -200,7 +200,7 @@ namespace GalsaRa.Controllers
 
                     if (isExist)
                     {
-                        SqlConnection con1 = new SqlConnection(MSMS);
+                        SqlConnection con1 = new SqlConnection(connectionString);
                         con1.Open();
                         SqlCommand cmdtt = new SqlCommand("Update Tbl_PurchaseInvoiceItem Set Rate=@Rate,SaleRate=@SaleRate,Qty=@Qty,Total=@Total Where POID=@POID AND Barcode=@Barcode AND BatchNo=@BatchNo", con1);
                         cmdtt.Parameters.AddWithValue("@Rate", DbValue(item.Rate));
@@ -273,7 +273,7 @@ namespace GalsaRa.Controllers
                 var thirdHold = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var fourthHold = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(firstVal) + Convert.ToDecimal(secondVal) + Convert.ToDecimal(thirdHold) - (Convert.ToDecimal(thirdVal) + Convert.ToDecimal(fourthHold)));
-                SqlConnection con = new SqlConnection(MSMS);
+                SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
                 SqlCommand cmdt = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
                 cmdt.Parameters.AddWithValue("@Stock", adjustStock);
@@ -296,7 +296,7 @@ namespace GalsaRa.Controllers
                 var thirdHold = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var fourthHold = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(firstVal) + Convert.ToDecimal(secondVal) + Convert.ToDecimal(thirdHold) - (Convert.ToDecimal(thirdVal) + Convert.ToDecimal(fourthHold)));
-                SqlConnection con = new SqlConnection(MSMS);
+                SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
                 SqlCommand cmdt = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
                 cmdt.Parameters.AddWithValue("@Stock", adjustStock);
@@ -315,7 +315,7 @@ namespace GalsaRa.Controllers
             bool isExist = db.Tbl_VendorBook.Any(x => x.POID == model.POID);
             if (isExist)
             {
-                SqlConnection con = new SqlConnection(MSMS);
+                SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
                 SqlCommand cmd = new SqlCommand("Update Tbl_VendorBook Set Debit=@Debit,Credit=@Credit Where POID=@POID", con);
                 cmd.Parameters.AddWithValue("@Debit", DbValue(model.Payment));
@@ -349,7 +349,7 @@ namespace GalsaRa.Controllers
             decimal vDeb = Convert.ToDecimal(firstVal);
             decimal vCred = Convert.ToDecimal(secondVal);
             decimal vBal = Convert.ToDecimal(Convert.ToDecimal(vCred) - Convert.ToDecimal(vDeb));
-            SqlConnection con = new SqlConnection(MSMS);
+            SqlConnection con = new SqlConnection(connectionString);
             con.Open();
             SqlCommand cmd = new SqlCommand("Update Tbl_Vendor Set Debit=@Debit,Credit=@Credit,Balance=@Balance Where VCode=@VCode AND VendorName=@VendorName", con);
             cmd.Parameters.AddWithValue("@Debit", vDeb);

@@ -12,7 +12,7 @@ namespace GalsaRa.Controllers
     public class RSaleController : Controller
     {
 
-        private string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        private string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         public static FinalDistributionDbEntities dbb = new FinalDistributionDbEntities();
         DateTime date = DateTime.Now;
@@ -136,7 +136,7 @@ namespace GalsaRa.Controllers
         {
             List<Tbl_SaleInvoiceItem> r = db.Tbl_SaleInvoiceItem.Where(x => x.SaleID == model.SaleID).ToList();
             Session["ordercart"] = r;
-            using (SqlConnection con = new SqlConnection(MSMS))
+            using (SqlConnection con = new SqlConnection(connectionString))
             {
                 con.Open();
                 SqlCommand delete = new SqlCommand("Delete From Tbl_SaleInvoice Where SaleID=@SaleID", con);
@@ -169,7 +169,7 @@ namespace GalsaRa.Controllers
                     bool isExist = db.Tbl_SaleInvoiceItem.Any(x => x.SaleID == item.SaleID && x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase));
                     if (isExist == true)
                     {
-                        SqlConnection con = new SqlConnection(MSMS);
+                        SqlConnection con = new SqlConnection(connectionString);
                         con.Open();
                         SqlCommand command3 = new SqlCommand("Update Tbl_SaleInvoiceItem Set SaleRate=@SaleRate,Qty=@Qty,CostTotal=@CostTotal,SaleTotal=@SaleTotal Where SaleID=@SaleID AND Barcode=@Barcode AND BatchNo=@BatchNo", con);
                         command3.Parameters.AddWithValue("@SaleRate", (object)item.SaleRate ?? DBNull.Value);
@@ -223,7 +223,7 @@ namespace GalsaRa.Controllers
                 var purchaseitem = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var itemsales = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var total = Convert.ToDecimal(Convert.ToDecimal(totalpurchaseqty) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitem) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(itemsales)));
-                SqlConnection saleStock = new SqlConnection(MSMS);
+                SqlConnection saleStock = new SqlConnection(connectionString);
                 saleStock.Open();
                 SqlCommand command12 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", saleStock);
                 command12.Parameters.AddWithValue("@Stock", total);
@@ -246,7 +246,7 @@ namespace GalsaRa.Controllers
                 var purchaseitem = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var itemsales = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var total = Convert.ToDecimal(Convert.ToDecimal(totalpurchaseqty) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitem) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(itemsales)));
-                SqlConnection saleStock = new SqlConnection(MSMS);
+                SqlConnection saleStock = new SqlConnection(connectionString);
                 saleStock.Open();
                 SqlCommand command12 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", saleStock);
                 command12.Parameters.AddWithValue("@Stock", total);
@@ -266,7 +266,7 @@ namespace GalsaRa.Controllers
             {
                 if (isExist == true)
                 {
-                    SqlConnection con = new SqlConnection(MSMS);
+                    SqlConnection con = new SqlConnection(connectionString);
                     con.Open();
                     SqlCommand command3 = new SqlCommand("Update Tbl_CustomerBook Set Debit=@Debit,Credit=@Credit Where SaleID=@SaleID", con);
                     command3.Parameters.AddWithValue("@Debit", (object)model.TotalAmt ?? DBNull.Value);
@@ -298,7 +298,7 @@ namespace GalsaRa.Controllers
             {
                 if (isExist == true)
                 {
-                    SqlConnection con = new SqlConnection(MSMS);
+                    SqlConnection con = new SqlConnection(connectionString);
                     con.Open();
                     SqlCommand command3 = new SqlCommand("Update Tbl_CustomerBook Set Debit=@Debit,Credit=@Credit Where SaleID=@SaleID", con);
                     command3.Parameters.AddWithValue("@Debit", debit);
@@ -335,7 +335,7 @@ namespace GalsaRa.Controllers
             decimal cr = Convert.ToDecimal(credit);
             decimal balance = Convert.ToDecimal(Convert.ToDecimal(cr) - Convert.ToDecimal(dr));
 
-            SqlConnection con = new SqlConnection(MSMS);
+            SqlConnection con = new SqlConnection(connectionString);
             con.Open();
             SqlCommand command3 = new SqlCommand("Update Tbl_Customer Set Debit=@Debit,Credit=@Credit,Balance=@Balance Where CCode=@CCode", con);
             command3.Parameters.AddWithValue("@Debit", dr);
@@ -431,7 +431,7 @@ namespace GalsaRa.Controllers
                     {
                         if (qty != null)
                         {
-                            SqlConnection con = new SqlConnection(MSMS);
+                            SqlConnection con = new SqlConnection(connectionString);
                             con.Open();
                             SqlCommand command3 = new SqlCommand("Update Tbl_SaleReport Set Qty=@Qty Where Barcode=@Barcode", con);
                             command3.Parameters.AddWithValue("@Qty", (object)qty ?? DBNull.Value);
@@ -491,7 +491,7 @@ namespace GalsaRa.Controllers
                 {
                     if (qty != null)
                     {
-                        SqlConnection con = new SqlConnection(MSMS);
+                        SqlConnection con = new SqlConnection(connectionString);
                         con.Open();
                         SqlCommand command3 = new SqlCommand("Update Tbl_SaleReport Set Qty=@Qty Where Barcode=@Barcode", con);
                         command3.Parameters.AddWithValue("@Qty", (object)qty ?? DBNull.Value);
@@ -530,7 +530,7 @@ namespace GalsaRa.Controllers
         }
         private void DeleteReport()
         {
-            SqlConnection con = new SqlConnection(MSMS);
+            SqlConnection con = new SqlConnection(connectionString);
             con.Open();
             SqlCommand delete = new SqlCommand("Delete From Tbl_SaleReport", con);
             delete.ExecuteNonQuery();

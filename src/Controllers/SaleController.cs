@@ -10,7 +10,7 @@ namespace GalsaRa.Controllers
 {
     public class SaleController : Controller
     {
-        string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         public static FinalDistributionDbEntities dbb { get { return new FinalDistributionDbEntities(); } }    FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         DateTime date = DateTime.Now;    string month = DateTime.Now.ToString("M-yyyy");
         public static string Navbar_Name()
@@ -164,7 +164,7 @@ namespace GalsaRa.Controllers
         {
             var carts = db.Tbl_SaleInvoiceItem.Where(x => x.SaleID == model.SaleID).ToList();
             Session["ordercart"] = carts;
-            SqlConnection con = new SqlConnection(MSMS);
+            SqlConnection con = new SqlConnection(connectionString);
             con.Open();
             SqlCommand com = new SqlCommand("Delete From Tbl_SaleInvoice Where SaleID=@SaleID", con);
             com.Parameters.AddWithValue("@SaleID", (object)model.SaleID ?? DBNull.Value);
@@ -186,7 +186,7 @@ namespace GalsaRa.Controllers
                     var chkcode = db.Tbl_SaleInvoiceItem.Any(x => x.SaleID == item.SaleID && x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase));
                     if (chkcode == true)
                     {
-                        SqlConnection con = new SqlConnection(MSMS);
+                        SqlConnection con = new SqlConnection(connectionString);
                         con.Open();
                         SqlCommand com = new SqlCommand("Update Tbl_SaleInvoiceItem Set SaleRate=@SaleRate,Qty=@Qty,CostTotal=@CostTotal,SaleTotal=@SaleTotal Where SaleID=@SaleID AND Barcode=@Barcode AND BatchNo=@BatchNo", con);
                         com.Parameters.AddWithValue("@SaleRate", (object)item.SaleRate ?? DBNull.Value);
@@ -238,7 +238,7 @@ namespace GalsaRa.Controllers
 
                       (Convert.ToDecimal(stocko) + Convert.ToDecimal(os)));
 
-                    SqlConnection con = new SqlConnection(MSMS);
+                    SqlConnection con = new SqlConnection(connectionString);
                     con.Open();                                                   
                     SqlCommand com = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
                     com.Parameters.AddWithValue("@Stock", totalpc);
@@ -264,7 +264,7 @@ namespace GalsaRa.Controllers
                 decimal totalpc = Convert.ToDecimal(Convert.ToDecimal(stockin) + Convert.ToDecimal(stockopn) + Convert.ToDecimal(ps) -
                   (Convert.ToDecimal(stocko) + Convert.ToDecimal(os)));
 
-                SqlConnection con = new SqlConnection(MSMS);
+                SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
                 SqlCommand com = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
                 com.Parameters.AddWithValue("@Stock", totalpc);
@@ -359,7 +359,7 @@ namespace GalsaRa.Controllers
                     {
                         if (data != null)
                         {
-                            SqlConnection con = new SqlConnection(MSMS);
+                            SqlConnection con = new SqlConnection(connectionString);
                             con.Open();
                                        
                                             SqlCommand com = new SqlCommand("Update Tbl_SaleReport Set Qty=@Qty Where Barcode=@Barcode", con);
@@ -423,7 +423,7 @@ namespace GalsaRa.Controllers
                 {
                     if (data != null)
                     {
-                        SqlConnection con = new SqlConnection(MSMS);
+                        SqlConnection con = new SqlConnection(connectionString);
                         con.Open();
 
                         SqlCommand com = new SqlCommand("Update Tbl_SaleReport Set Qty=@Qty Where Barcode=@Barcode", con);
@@ -458,7 +458,7 @@ namespace GalsaRa.Controllers
         private void DeleteReport()
         {
             
-            SqlConnection con = new SqlConnection(MSMS);
+            SqlConnection con = new SqlConnection(connectionString);
             con.Open();
                 SqlCommand com = new SqlCommand("Delete From Tbl_SaleReport", con);
                 com.ExecuteNonQuery();

@@ -17,7 +17,7 @@ namespace GalsaRa.Controllers
         }
 
         public static FinalDistributionDbEntities dbb = new FinalDistributionDbEntities();
-        string MSMS = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         DateTime date = DateTime.Now;
         string month = DateTime.Now.ToString("M-yyyy");
@@ -118,7 +118,7 @@ namespace GalsaRa.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public JsonResult DeletePreviousInvoice(Tbl_SaleInvoice model)
         {
-            using (SqlConnection conn = new SqlConnection(MSMS))
+            using (SqlConnection conn = new SqlConnection(connectionString))
             {
                 conn.Open();
                 SqlCommand cmd = new SqlCommand("Delete From Tbl_SaleInvoiceLedger Where SaleID=@SaleID", conn);
@@ -163,7 +163,7 @@ namespace GalsaRa.Controllers
                 var purchaseitemqty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleitemitemqty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 decimal Total = Convert.ToDecimal(Convert.ToDecimal(Sin2) + Convert.ToDecimal(stockin1) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleitemitemqty)));
-                SqlConnection cons = new SqlConnection(MSMS);
+                SqlConnection cons = new SqlConnection(connectionString);
                 cons.Open();
                 SqlCommand cmd1 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", cons);
                 cmd1.Parameters.AddWithValue("@Stock", Total);
@@ -183,7 +183,7 @@ namespace GalsaRa.Controllers
                 var purchaseitemqty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleitemitemqty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 decimal Total = Convert.ToDecimal(Convert.ToDecimal(Sin2) + Convert.ToDecimal(stockin1) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleitemitemqty)));
-                SqlConnection cons = new SqlConnection(MSMS);
+                SqlConnection cons = new SqlConnection(connectionString);
                 cons.Open();
                 SqlCommand cmd1 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", cons);
                 cmd1.Parameters.AddWithValue("@Stock", Total);
@@ -200,7 +200,7 @@ namespace GalsaRa.Controllers
 
             if (existing)
             {
-                SqlConnection cons = new SqlConnection(MSMS);
+                SqlConnection cons = new SqlConnection(connectionString);
                 cons.Open();
                 SqlCommand cmd = new SqlCommand("Update Tbl_CustomerBook Set Debit=@Debit,Credit=@Credit Where SaleID=@SaleID", cons);
                 cmd.Parameters.AddWithValue("@Debit", (object)model.Payment ?? DBNull.Value);
@@ -233,7 +233,7 @@ namespace GalsaRa.Controllers
             var xq = Convert.ToDecimal(crl);
             var xqq = Convert.ToDecimal(dbl);
             var final = Convert.ToDecimal(Convert.ToDecimal(xqq) - Convert.ToDecimal(xq));
-            SqlConnection cons = new SqlConnection(MSMS);
+            SqlConnection cons = new SqlConnection(connectionString);
             cons.Open();
             SqlCommand cmd = new SqlCommand("Update Tbl_Customer Set Debit=@Debit,Credit=@Credit"
                                          + ",Balance=@Balance Where CCode=@CCode AND CustomerName=@CustomerName", cons);

@@ -13,7 +13,7 @@ namespace GalsaRa.Controllers
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         string date = DateTime.Now.ToString("MM-dd-yyyy");
         string month = DateTime.Now.ToString("MM-yyyy");
-        private string MSMS = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        private string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         
         // GET: TblExpense
         public ActionResult Index(TblExpense model)
@@ -88,7 +88,7 @@ namespace GalsaRa.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(int? ID)
         {
-            using (SqlConnection con = new SqlConnection(MSMS))
+            using (SqlConnection con = new SqlConnection(connectionString))
             {
 
                 con.Open();

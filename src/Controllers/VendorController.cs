@@ -13,7 +13,7 @@ namespace GalsaRa.Controllers
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         string date = DateTime.Now.ToString("MM/dd/yyyy");
         string month = DateTime.Now.ToString("MM/yyyy");
-        private string MSMS = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
+        private string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         public ActionResult getVendor()
         {
             var service = db.Tbl_Vendor.ToList();
@@ -200,7 +200,7 @@ namespace GalsaRa.Controllers
             decimal bal = Convert.ToDecimal(Convert.ToDecimal(cre) - Convert.ToDecimal(deb));
 
 
-            using (SqlConnection con = new SqlConnection(MSMS))
+            using (SqlConnection con = new SqlConnection(connectionString))
             {
 
                 con.Open();
