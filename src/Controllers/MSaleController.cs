@@ -156,16 +156,16 @@ namespace GalsaRa.Controllers
         {
             foreach (var item in order)
             {
-                var purppp = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
-                var StockAdj = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
-                var stockPlus = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
-                var purchIn = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                var saleIn = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal finalString = Convert.ToDecimal((Convert.ToDecimal(purppp) + Convert.ToDecimal(StockAdj) + Convert.ToDecimal(purchIn)) - (Convert.ToDecimal(stockPlus) + Convert.ToDecimal(saleIn)));
+                var stockInHand = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
+                var stockIn = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
+                var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
+                var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
+                var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
+                decimal stock = Convert.ToDecimal((Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty)) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
                 SqlConnection _con = new SqlConnection(connectionString);
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", _con);
-                _cmd.Parameters.AddWithValue("@Stock", finalString);
+                _cmd.Parameters.AddWithValue("@Stock", stock);
                 _cmd.Parameters.AddWithValue("@Barcode", (object)item.Barcode ?? DBNull.Value);
                 _cmd.ExecuteNonQuery();
                 _con.Close();
@@ -176,16 +176,16 @@ namespace GalsaRa.Controllers
             List<Tbl_SaleInvoiceItem> cart_list = (List<Tbl_SaleInvoiceItem>)Session["ordercart"];
             foreach (var item in cart_list)
             {
-                var purppp = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
-                var StockAdj = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
-                var stockPlus = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
-                var purchIn = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                var saleIn = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal finalString = Convert.ToDecimal((Convert.ToDecimal(purppp) + Convert.ToDecimal(StockAdj) + Convert.ToDecimal(purchIn)) - (Convert.ToDecimal(stockPlus) + Convert.ToDecimal(saleIn)));
+                var stockInHand = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
+                var stockIn = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
+                var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
+                var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
+                var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
+                decimal stock = Convert.ToDecimal((Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty)) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
                 SqlConnection _con = new SqlConnection(connectionString);
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", _con);
-                _cmd.Parameters.AddWithValue("@Stock", finalString);
+                _cmd.Parameters.AddWithValue("@Stock", stock);
                 _cmd.Parameters.AddWithValue("@Barcode", (object)item.Barcode ?? DBNull.Value);
                 _cmd.ExecuteNonQuery();
                 _con.Close();

@@ -60,15 +60,15 @@ namespace GalsaRa.Controllers
         }
         public ActionResult Update(int? Id)
         {
-            int reacive = 1;
-            using (SqlConnection up = new SqlConnection(connectionString))
+            int received = 1;
+            using (SqlConnection con = new SqlConnection(connectionString))
             {
-                up.Open();
-                SqlCommand com = new SqlCommand("Update Tbl_Payment Set Status=@Status Where Id=@Id", up);
-                com.Parameters.AddWithValue("@Status", reacive);
+                con.Open();
+                SqlCommand com = new SqlCommand("Update Tbl_Payment Set Status=@Status Where Id=@Id", con);
+                com.Parameters.AddWithValue("@Status", received);
                 com.Parameters.AddWithValue("@Id", Id.HasValue ? (object)Id.Value : DBNull.Value);
                 com.ExecuteNonQuery();
-                up.Close();
+                con.Close();
             }
             return RedirectToAction("ShareList");
         }

@@ -30,7 +30,7 @@ namespace GalsaRa.Controllers
         }
         public ActionResult PItem(TblPurchaseItem model,string msg)
         {
-            int jl = 1;
+            int packQty = 1;
             if (model.Id > 0)
             {
                 var list = db.TblPurchaseItems.Where(x => x.Id == model.Id).FirstOrDefault();
@@ -44,14 +44,14 @@ namespace GalsaRa.Controllers
                     var id = db.TblPurchaseItems.DefaultIfEmpty().Max(x => x.Id);
                     int barcode = Convert.ToInt32(Convert.ToInt32(id) + 1);
                     model.Barcode = barcode;
-                    model.PackQty = jl;
+                    model.PackQty = packQty;
                     model.StockInHand = 0;
                     model.Stock = 0;
                 }
                 else
                 {
                     model.Barcode = Convert.ToInt32(1);
-                    model.PackQty = jl;
+                    model.PackQty = packQty;
                     model.StockInHand = 0;
                 }
                 

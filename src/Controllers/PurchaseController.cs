@@ -29,8 +29,8 @@ namespace GalsaRa.Controllers
 
         public ActionResult getDepartment()
         {
-            var by = db.Tbl_Vendor;
-            return Json(by.Select(x => new
+            var vendors = db.Tbl_Vendor;
+            return Json(vendors.Select(x => new
             {
                 VCode = x.VCode,
                 VendorName = x.VendorName
@@ -39,14 +39,14 @@ namespace GalsaRa.Controllers
 
         public ActionResult getInvoice()
         {
-            var by = db.Tbl_PurchaseInvoice.OrderByDescending(x => x.POID).Take(50).ToList();
-            return Json(by, JsonRequestBehavior.AllowGet);
+            var list = db.Tbl_PurchaseInvoice.OrderByDescending(x => x.POID).Take(50).ToList();
+            return Json(list, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult getBalanceInvoice()
         {
-            var by = db.Tbl_PurchaseInvoice.Where(x => x.Payment != x.TotalAmt).ToList();
-            return Json(by, JsonRequestBehavior.AllowGet);
+            var list = db.Tbl_PurchaseInvoice.Where(x => x.Payment != x.TotalAmt).ToList();
+            return Json(list, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult getVendorRecord(int? vid)
@@ -202,15 +202,15 @@ namespace GalsaRa.Controllers
                     {
                         SqlConnection con1 = new SqlConnection(connectionString);
                         con1.Open();
-                        SqlCommand cmdtt = new SqlCommand("Update Tbl_PurchaseInvoiceItem Set Rate=@Rate,SaleRate=@SaleRate,Qty=@Qty,Total=@Total Where POID=@POID AND Barcode=@Barcode AND BatchNo=@BatchNo", con1);
-                        cmdtt.Parameters.AddWithValue("@Rate", DbValue(item.Rate));
-                        cmdtt.Parameters.AddWithValue("@SaleRate", DbValue(item.SaleRate));
-                        cmdtt.Parameters.AddWithValue("@Qty", DbValue(item.Qty));
-                        cmdtt.Parameters.AddWithValue("@Total", DbValue(item.Total));
-                        cmdtt.Parameters.AddWithValue("@POID", DbValue(item.POID));
-                        cmdtt.Parameters.AddWithValue("@Barcode", DbValue(item.Barcode));
-                        cmdtt.Parameters.AddWithValue("@BatchNo", item.BatchNo ?? string.Empty);
-                        cmdtt.ExecuteNonQuery();
+                        SqlCommand cmd = new SqlCommand("Update Tbl_PurchaseInvoiceItem Set Rate=@Rate,SaleRate=@SaleRate,Qty=@Qty,Total=@Total Where POID=@POID AND Barcode=@Barcode AND BatchNo=@BatchNo", con1);
+                        cmd.Parameters.AddWithValue("@Rate", DbValue(item.Rate));
+                        cmd.Parameters.AddWithValue("@SaleRate", DbValue(item.SaleRate));
+                        cmd.Parameters.AddWithValue("@Qty", DbValue(item.Qty));
+                        cmd.Parameters.AddWithValue("@Total", DbValue(item.Total));
+                        cmd.Parameters.AddWithValue("@POID", DbValue(item.POID));
+                        cmd.Parameters.AddWithValue("@Barcode", DbValue(item.Barcode));
+                        cmd.Parameters.AddWithValue("@BatchNo", item.BatchNo ?? string.Empty);
+                        cmd.ExecuteNonQuery();
                         con1.Close();
                     }
                     else
@@ -240,8 +240,8 @@ namespace GalsaRa.Controllers
             {
                 foreach (var item in order)
                 {
-                    bool isExistt = db.TblPurchaseItems.Any(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase));
-                    if (!isExistt)
+                    bool isExist = db.TblPurchaseItems.Any(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase));
+                    if (!isExist)
                     {
                         var obj = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).OrderBy(x => x.Id).FirstOrDefault();
                         var Mod = new TblPurchaseItem
@@ -267,19 +267,19 @@ namespace GalsaRa.Controllers
         {
             foreach (var items in order ?? new Tbl_PurchaseInvoiceItem[0])
             {
-                var firstVal = db.TblPurchaseItems.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockInHand);
-                var secondVal = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockIn);
-                var thirdVal = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
-                var thirdHold = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                var fourthHold = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(firstVal) + Convert.ToDecimal(secondVal) + Convert.ToDecimal(thirdHold) - (Convert.ToDecimal(thirdVal) + Convert.ToDecimal(fourthHold)));
+                var stockInHand = db.TblPurchaseItems.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockInHand);
+                var stockIn = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockIn);
+                var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
+                var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
+                var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
+                decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
                 SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
-                SqlCommand cmdt = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
-                cmdt.Parameters.AddWithValue("@Stock", adjustStock);
-                cmdt.Parameters.AddWithValue("@Barcode", DbValue(items.Barcode));
-                cmdt.Parameters.AddWithValue("@BatchNo", items.BatchNo ?? string.Empty);
-                cmdt.ExecuteNonQuery();
+                SqlCommand cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
+                cmd.Parameters.AddWithValue("@Stock", adjustStock);
+                cmd.Parameters.AddWithValue("@Barcode", DbValue(items.Barcode));
+                cmd.Parameters.AddWithValue("@BatchNo", items.BatchNo ?? string.Empty);
+                cmd.ExecuteNonQuery();
                 con.Close();
 
             }
@@ -290,19 +290,19 @@ namespace GalsaRa.Controllers
 
             foreach (var items in cart)
             {
-                var firstVal = db.TblPurchaseItems.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockInHand);
-                var secondVal = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockIn);
-                var thirdVal = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
-                var thirdHold = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                var fourthHold = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(firstVal) + Convert.ToDecimal(secondVal) + Convert.ToDecimal(thirdHold) - (Convert.ToDecimal(thirdVal) + Convert.ToDecimal(fourthHold)));
+                var stockInHand = db.TblPurchaseItems.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockInHand);
+                var stockIn = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockIn);
+                var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
+                var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
+                var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
+                decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
                 SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
-                SqlCommand cmdt = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
-                cmdt.Parameters.AddWithValue("@Stock", adjustStock);
-                cmdt.Parameters.AddWithValue("@Barcode", DbValue(items.Barcode));
-                cmdt.Parameters.AddWithValue("@BatchNo", items.BatchNo ?? string.Empty);
-                cmdt.ExecuteNonQuery();
+                SqlCommand cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
+                cmd.Parameters.AddWithValue("@Stock", adjustStock);
+                cmd.Parameters.AddWithValue("@Barcode", DbValue(items.Barcode));
+                cmd.Parameters.AddWithValue("@BatchNo", items.BatchNo ?? string.Empty);
+                cmd.ExecuteNonQuery();
                 con.Close();
 
             }
@@ -344,10 +344,10 @@ namespace GalsaRa.Controllers
         }
         protected void updateVendor(Tbl_PurchaseInvoice model)
         {
-            var firstVal = db.Tbl_VendorBook.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName)).Sum(x => x.Debit);
-            var secondVal = db.Tbl_VendorBook.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName)).Sum(x => x.Credit);
-            decimal vDeb = Convert.ToDecimal(firstVal);
-            decimal vCred = Convert.ToDecimal(secondVal);
+            var debit = db.Tbl_VendorBook.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName)).Sum(x => x.Debit);
+            var credit = db.Tbl_VendorBook.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName)).Sum(x => x.Credit);
+            decimal vDeb = Convert.ToDecimal(debit);
+            decimal vCred = Convert.ToDecimal(credit);
             decimal vBal = Convert.ToDecimal(Convert.ToDecimal(vCred) - Convert.ToDecimal(vDeb));
             SqlConnection con = new SqlConnection(connectionString);
             con.Open();
@@ -368,8 +368,8 @@ namespace GalsaRa.Controllers
 
         public ActionResult PoList(Tbl_PurchaseInvoice model)
         {
-            var by1 = db.Tbl_PurchaseInvoice.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName, StringComparison.InvariantCultureIgnoreCase) && x.Date >= model.Date && x.Date <= model.DDate).ToList();
-            return Json(by1, JsonRequestBehavior.AllowGet);
+            var list = db.Tbl_PurchaseInvoice.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName, StringComparison.InvariantCultureIgnoreCase) && x.Date >= model.Date && x.Date <= model.DDate).ToList();
+            return Json(list, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult List(int? vcode, string dt1, string dt2)

@@ -347,19 +347,19 @@ namespace GalsaRa.Controllers
         }
         public ActionResult SaleList(Tbl_SaleInvoice model)
         {
-            List<Tbl_SaleInvoice> con;
+            List<Tbl_SaleInvoice> list;
             if (model.CCode != null && !String.IsNullOrEmpty(model.CustomerName) && model.Date != null && model.DDate != null)
             {
-                con = db.Tbl_SaleInvoice.Where(x => x.CCode == model.CCode && x.CustomerName.Equals(model.CustomerName, StringComparison.InvariantCultureIgnoreCase) && x.Date >= model.Date && x.Date <= model.DDate).ToList();
+                list = db.Tbl_SaleInvoice.Where(x => x.CCode == model.CCode && x.CustomerName.Equals(model.CustomerName, StringComparison.InvariantCultureIgnoreCase) && x.Date >= model.Date && x.Date <= model.DDate).ToList();
             }
             else if (model.CCode == null && String.IsNullOrEmpty(model.CustomerName) && model.Date != null && model.DDate != null)
             {
-                con = db.Tbl_SaleInvoice.Where(x => x.Date >= model.Date && x.Date <= model.DDate).ToList();
+                list = db.Tbl_SaleInvoice.Where(x => x.Date >= model.Date && x.Date <= model.DDate).ToList();
 
             }
             else if (model.CCode != null && !String.IsNullOrEmpty(model.CustomerName) && model.Date == null && model.DDate == null)
             {
-                con = db.Tbl_SaleInvoice.Where(x => x.CCode == model.CCode && x.CustomerName.Equals(model.CustomerName, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                list = db.Tbl_SaleInvoice.Where(x => x.CCode == model.CCode && x.CustomerName.Equals(model.CustomerName, StringComparison.InvariantCultureIgnoreCase)).ToList();
 
             }
 
@@ -367,42 +367,42 @@ namespace GalsaRa.Controllers
 
             else
             {
-                con = db.Tbl_SaleInvoice.OrderByDescending(x => x.SaleID).Take(50).ToList();
+                list = db.Tbl_SaleInvoice.OrderByDescending(x => x.SaleID).Take(50).ToList();
             }
 
-            return Json(con, JsonRequestBehavior.AllowGet);
+            return Json(list, JsonRequestBehavior.AllowGet);
         }
         public ActionResult List(string dt1, string dt2)
         {
-            List<Tbl_SaleInvoice> con;
+            List<Tbl_SaleInvoice> list;
             if (!string.IsNullOrEmpty(dt1) && !string.IsNullOrEmpty(dt2))
             {
                 DateTime dts1 = Convert.ToDateTime(dt1);
                 DateTime dts2 = Convert.ToDateTime(dt2);
-                con = db.Tbl_SaleInvoice.Where(x => x.Date >= dts1 && x.Date <= dts2).ToList();
+                list = db.Tbl_SaleInvoice.Where(x => x.Date >= dts1 && x.Date <= dts2).ToList();
             }
             else
             {
-                con = db.Tbl_SaleInvoice.Take(50).ToList();
+                list = db.Tbl_SaleInvoice.Take(50).ToList();
             }
 
-            return View(con);
+            return View(list);
         }
         public ActionResult ListReport(int? ccode, string dt1, string dt2)
         {
-            List<Tbl_SaleInvoice> con;
+            List<Tbl_SaleInvoice> list;
             if (ccode != null && !string.IsNullOrEmpty(dt1) && !string.IsNullOrEmpty(dt2))
             {
                 DateTime dts1 = Convert.ToDateTime(dt1);
                 DateTime dts2 = Convert.ToDateTime(dt2);
-                con = db.Tbl_SaleInvoice.Where(x => x.CCode == ccode && x.Date >= dts1 && x.Date <= dts2).ToList();
+                list = db.Tbl_SaleInvoice.Where(x => x.CCode == ccode && x.Date >= dts1 && x.Date <= dts2).ToList();
             }
             else
             {
-                con = db.Tbl_SaleInvoice.Take(50).ToList();
+                list = db.Tbl_SaleInvoice.Take(50).ToList();
             }
 
-            return View(con);
+            return View(list);
         }
 
         public ActionResult ExportToExcelReport()

@@ -157,12 +157,12 @@ namespace GalsaRa.Controllers
         {
             foreach (Tbl_SaleInvoiceItem item in order)
             {
-                var Sin2 = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
-                var stockin1 = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
+                var stockInHand = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
+                var stockIn = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
                 var stockout = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
                 var purchaseitemqty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                var saleitemitemqty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal Total = Convert.ToDecimal(Convert.ToDecimal(Sin2) + Convert.ToDecimal(stockin1) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleitemitemqty)));
+                var saleItemQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
+                decimal Total = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleItemQty)));
                 SqlConnection cons = new SqlConnection(connectionString);
                 cons.Open();
                 SqlCommand cmd1 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", cons);
@@ -177,12 +177,12 @@ namespace GalsaRa.Controllers
             var d = (List<Tbl_SaleInvoiceItem>)Session["ordercart"];
             foreach (var item in d)
             {
-                var Sin2 = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
-                var stockin1 = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
+                var stockInHand = db.TblPurchaseItems.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockInHand);
+                var stockIn = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockIn);
                 var stockout = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
                 var purchaseitemqty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                var saleitemitemqty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal Total = Convert.ToDecimal(Convert.ToDecimal(Sin2) + Convert.ToDecimal(stockin1) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleitemitemqty)));
+                var saleItemQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
+                decimal Total = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleItemQty)));
                 SqlConnection cons = new SqlConnection(connectionString);
                 cons.Open();
                 SqlCommand cmd1 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", cons);
@@ -228,18 +228,18 @@ namespace GalsaRa.Controllers
         }
         protected void updateCustomer(Tbl_SaleInvoice model)
         {
-            var crl = db.Tbl_CustomerBook.Where(x => x.CCode == model.CCode && (x.Customer.Equals(model.CustomerName))).Sum(x => x.Debit);
-            var dbl = db.Tbl_CustomerBook.Where(x => x.CCode == model.CCode && (x.Customer.Equals(model.CustomerName))).Sum(x => x.Credit);
-            var xq = Convert.ToDecimal(crl);
-            var xqq = Convert.ToDecimal(dbl);
-            var final = Convert.ToDecimal(Convert.ToDecimal(xqq) - Convert.ToDecimal(xq));
+            var debit = db.Tbl_CustomerBook.Where(x => x.CCode == model.CCode && (x.Customer.Equals(model.CustomerName))).Sum(x => x.Debit);
+            var credit = db.Tbl_CustomerBook.Where(x => x.CCode == model.CCode && (x.Customer.Equals(model.CustomerName))).Sum(x => x.Credit);
+            var dr = Convert.ToDecimal(debit);
+            var cr = Convert.ToDecimal(credit);
+            var balance = Convert.ToDecimal(Convert.ToDecimal(cr) - Convert.ToDecimal(dr));
             SqlConnection cons = new SqlConnection(connectionString);
             cons.Open();
             SqlCommand cmd = new SqlCommand("Update Tbl_Customer Set Debit=@Debit,Credit=@Credit"
                                          + ",Balance=@Balance Where CCode=@CCode AND CustomerName=@CustomerName", cons);
-            cmd.Parameters.AddWithValue("@Debit", xq);
-            cmd.Parameters.AddWithValue("@Credit", xqq);
-            cmd.Parameters.AddWithValue("@Balance", final);
+            cmd.Parameters.AddWithValue("@Debit", dr);
+            cmd.Parameters.AddWithValue("@Credit", cr);
+            cmd.Parameters.AddWithValue("@Balance", balance);
             cmd.Parameters.AddWithValue("@CCode", (object)model.CCode ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@CustomerName", (object)model.CustomerName ?? DBNull.Value);
             cmd.ExecuteNonQuery();

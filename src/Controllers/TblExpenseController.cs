@@ -104,7 +104,7 @@ namespace GalsaRa.Controllers
 
         public ActionResult ExpenseReport(string dt1, string dt2)
         {
-            List<TblExpense> salesRecords = new List<TblExpense>();
+            List<TblExpense> expenses = new List<TblExpense>();
 
             if (!string.IsNullOrEmpty(dt1) && !string.IsNullOrEmpty(dt2))
             {
@@ -112,22 +112,22 @@ namespace GalsaRa.Controllers
                 DateTime dts2 = Convert.ToDateTime(dt2);
 
 
-                salesRecords = (from x in db.TblExpenses
+                expenses = (from x in db.TblExpenses
                                 where (x.Date >= dts1 && x.Date <= dts2)
                                 select x).ToList(); ;
             }
             else
             {
-                salesRecords = (from x in db.TblExpenses
+                expenses = (from x in db.TblExpenses
                                 select x).OrderByDescending(x => x.Id).Take(50).ToList(); ;
             }
 
-            return View(salesRecords);
+            return View(expenses);
         }
 
         public ActionResult ExpenseAccountReport(int? acc, string dt1, string dt2)
         {
-            List<TblExpense> salesRecords = new List<TblExpense>();
+            List<TblExpense> expenses = new List<TblExpense>();
 
             if (acc != null && !string.IsNullOrEmpty(dt1) && !string.IsNullOrEmpty(dt2))
             {
@@ -135,17 +135,17 @@ namespace GalsaRa.Controllers
                 DateTime dts2 = Convert.ToDateTime(dt2);
 
 
-                salesRecords = (from x in db.TblExpenses
+                expenses = (from x in db.TblExpenses
                                 where (x.AccountNo == acc && x.Date >= dts1 && x.Date <= dts2)
                                 select x).ToList(); ;
             }
             else
             {
-                salesRecords = (from x in db.TblExpenses
+                expenses = (from x in db.TblExpenses
                                 select x).OrderByDescending(x => x.Id).Take(50).ToList(); ;
             }
 
-            return View(salesRecords);
+            return View(expenses);
         }
 
         public ActionResult ExpenseAccountReportView(int? acc, string dt1, string dt2)
@@ -155,16 +155,16 @@ namespace GalsaRa.Controllers
 
         public JsonResult getAccount()
         {
-            var service = db.TblAccounts.ToList();
+            var accounts = db.TblAccounts.ToList();
 
-            return Json(service, JsonRequestBehavior.AllowGet);
+            return Json(accounts, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult getAccountHead()
         {
-            var service = db.Tbl_AccountsHead.ToList();
+            var heads = db.Tbl_AccountsHead.ToList();
 
-            return Json(service, JsonRequestBehavior.AllowGet);
+            return Json(heads, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult getAccountRecord(int? vid)

@@ -16,9 +16,9 @@ namespace GalsaRa.Controllers
         private string connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         public ActionResult getVendor()
         {
-            var service = db.Tbl_Vendor.ToList();
+            var vendors = db.Tbl_Vendor.ToList();
 
-            return Json(service, JsonRequestBehavior.AllowGet);
+            return Json(vendors, JsonRequestBehavior.AllowGet);
         }
         // GET: Vendor
         public ActionResult Index()
@@ -67,9 +67,9 @@ namespace GalsaRa.Controllers
 
                 if (exists == false)
                 {
-                    bool exists1 = db.Tbl_Vendor.Any(x => x.Mobile.Equals(model.Mobile, StringComparison.InvariantCultureIgnoreCase));
+                    bool mobileExists = db.Tbl_Vendor.Any(x => x.Mobile.Equals(model.Mobile, StringComparison.InvariantCultureIgnoreCase));
 
-                    if (exists1 == false)
+                    if (mobileExists == false)
                     {
                         var record = new Tbl_Vendor()
                         {
@@ -112,8 +112,8 @@ namespace GalsaRa.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public ActionResult Delete(Tbl_Vendor model)
         {
-            Tbl_Vendor allocation = db.Tbl_Vendor.Find(model.Id);
-            if (allocation != null) db.Tbl_Vendor.Remove(allocation);
+            Tbl_Vendor entry = db.Tbl_Vendor.Find(model.Id);
+            if (entry != null) db.Tbl_Vendor.Remove(entry);
             db.SaveChanges();
             return RedirectToAction("Index");
         }
@@ -182,8 +182,8 @@ namespace GalsaRa.Controllers
         public ActionResult VendorBookD(Tbl_VendorBook model)
         {
 
-            Tbl_VendorBook allocation = db.Tbl_VendorBook.Find(model.Id);
-            if (allocation != null) db.Tbl_VendorBook.Remove(allocation);
+            Tbl_VendorBook entry = db.Tbl_VendorBook.Find(model.Id);
+            if (entry != null) db.Tbl_VendorBook.Remove(entry);
             db.SaveChanges();
 
 
