@@ -33,12 +33,12 @@ namespace GalsaRa.Controllers
 
             if (AccID.HasValue)
             {
-                AccountID = Convert.ToInt32(Convert.ToInt32(AccID) + 1);
+                AccountID = Convert.ToInt32(AccID) + 1;
 
             }
             else
             {
-                AccountID = Convert.ToInt32(1);
+                AccountID = 1;
             }
 
             model.AccountCode = AccountID;

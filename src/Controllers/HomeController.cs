@@ -83,7 +83,7 @@ namespace GalsaRa.Controllers
             ViewBag.todayInv = db.Tbl_PurchaseInvoice.Count(x => (x.Date == dts1) );
             ViewBag.Invtamt = db.Tbl_VendorBook.Where(x => (x.Date == dts1)).Sum(x => x.Credit);
             ViewBag.Invtpay = db.Tbl_VendorBook.Where(x => (x.Date == dts1)).Sum(x => x.Debit);
-            ViewBag.totaltcustbal = Convert.ToDecimal(Convert.ToDecimal(ViewBag.Invtamt) - Convert.ToDecimal(ViewBag.Invtpay));
+            ViewBag.totaltcustbal = Convert.ToDecimal(ViewBag.Invtamt) - Convert.ToDecimal(ViewBag.Invtpay);
             ViewBag.totalcust = db.Tbl_Vendor.Count();
             ViewBag.totalpro = db.TblPurchaseItems.Count();
 

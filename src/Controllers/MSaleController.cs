@@ -25,7 +25,7 @@ namespace GalsaRa.Controllers
         public ActionResult getSaleId()
         {
             var getId = db.Tbl_SaleInvoice.DefaultIfEmpty().Max(x => x.SaleID);
-            int newid = Convert.ToInt32(Convert.ToInt32(getId) + 1);
+            int newid = Convert.ToInt32(getId) + 1;
             return Json(newid, JsonRequestBehavior.AllowGet);
         }
         public ActionResult getDepartment()
@@ -68,7 +68,6 @@ namespace GalsaRa.Controllers
         public JsonResult Delete(int ID)
         {
             var result = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).FirstOrDefault();
-            var result2 = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).ToList();
             if (result != null) db.Tbl_SaleInvoiceItemMarbel.Remove(result);
             db.SaveChanges();
             return Json(JsonRequestBehavior.AllowGet);
@@ -161,7 +160,7 @@ namespace GalsaRa.Controllers
                 var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
                 var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal stock = Convert.ToDecimal((Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty)) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
+                decimal stock = (Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty)) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty));
                 SqlConnection _con = new SqlConnection(connectionString);
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", _con);
@@ -181,7 +180,7 @@ namespace GalsaRa.Controllers
                 var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
                 var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal stock = Convert.ToDecimal((Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty)) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
+                decimal stock = (Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty)) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty));
                 SqlConnection _con = new SqlConnection(connectionString);
                 _con.Open();
                 SqlCommand _cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", _con);
@@ -194,8 +193,6 @@ namespace GalsaRa.Controllers
         //Invoice Book
         protected void updateBook(Tbl_SaleInvoice model)
         {
-            DateTime date = Convert.ToDateTime(model.Date);
-            string mnth = date.ToString("MM-yyyy");
             bool itemExists = db.Tbl_CustomerBook.Any(x => x.SaleID == model.SaleID);
             if (itemExists)
             {
@@ -231,7 +228,7 @@ namespace GalsaRa.Controllers
             decimal cred,deb,balan;
             deb = Convert.ToDecimal((from us in db.Tbl_CustomerBook where us.CCode == model.CCode && us.Customer.Equals(model.CustomerName) select us.Debit).Sum());
             cred = Convert.ToDecimal((from us in db.Tbl_CustomerBook where us.CCode == model.CCode && us.Customer.Equals(model.CustomerName) select us.Credit).Sum());
-            balan = Convert.ToDecimal(Convert.ToDecimal(cred) - Convert.ToDecimal(deb));
+            balan = cred - deb;
             SqlConnection _con = new SqlConnection(connectionString);
             _con.Open();
             SqlCommand _cmd = new SqlCommand("Update Tbl_Customer Set Debit=@Debit,Credit=@Credit,Balance=@Balance Where CCode=@CCode AND CustomerName=@CustomerName", _con);

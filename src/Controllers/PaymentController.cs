@@ -19,8 +19,7 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var datas = (from x in db.Tbl_Payment where x.Id == model.Id select x).FirstOrDefault();
-                model = datas;
+                model = (from x in db.Tbl_Payment where x.Id == model.Id select x).FirstOrDefault();
             }
             ViewBag.msg = msg;
             return View(model);
@@ -31,7 +30,7 @@ namespace GalsaRa.Controllers
             string text = "";
             if (model.Id > 0)
             {
-                model.Date = Convert.ToDateTime(System.DateTime.Now);
+                model.Date = DateTime.Now;
                 db.Entry(model).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 ModelState.Clear();
@@ -39,8 +38,8 @@ namespace GalsaRa.Controllers
             }
             else
             {
-                model.Status = Convert.ToInt32(0);
-                model.Date = Convert.ToDateTime(System.DateTime.Now);
+                model.Status = 0;
+                model.Date = DateTime.Now;
                 db.Tbl_Payment.Add(model);
                 db.SaveChanges();
                 ModelState.Clear();

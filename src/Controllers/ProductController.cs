@@ -33,8 +33,7 @@ namespace GalsaRa.Controllers
             int packQty = 1;
             if (model.Id > 0)
             {
-                var list = db.TblPurchaseItems.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = list;
+                model = db.TblPurchaseItems.Where(x => x.Id == model.Id).FirstOrDefault();
             }
             else
             {
@@ -42,7 +41,7 @@ namespace GalsaRa.Controllers
                 if(count > 0)
                 {
                     var id = db.TblPurchaseItems.DefaultIfEmpty().Max(x => x.Id);
-                    int barcode = Convert.ToInt32(Convert.ToInt32(id) + 1);
+                    int barcode = Convert.ToInt32(id) + 1;
                     model.Barcode = barcode;
                     model.PackQty = packQty;
                     model.StockInHand = 0;
@@ -50,7 +49,7 @@ namespace GalsaRa.Controllers
                 }
                 else
                 {
-                    model.Barcode = Convert.ToInt32(1);
+                    model.Barcode = 1;
                     model.PackQty = packQty;
                     model.StockInHand = 0;
                 }
@@ -139,8 +138,7 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var list = db.TblSaleItems.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = list;
+                model = db.TblSaleItems.Where(x => x.Id == model.Id).FirstOrDefault();
             }
             else
             {
@@ -148,12 +146,12 @@ namespace GalsaRa.Controllers
                 if (count > 0)
                 {
                     var id = db.TblSaleItems.DefaultIfEmpty().Max(x => x.Id);
-                    int barcode = Convert.ToInt32(Convert.ToInt32(id) + 1);
+                    int barcode = Convert.ToInt32(id) + 1;
                     model.Barcode = barcode;
                 }
                 else
                 {
-                    model.Barcode = Convert.ToInt32(1);
+                    model.Barcode = 1;
                 }
                
             }
@@ -247,8 +245,7 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var list = db.TblReceipis.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = list;
+                model = db.TblReceipis.Where(x => x.Id == model.Id).FirstOrDefault();
             }
             return View(model);
         }
@@ -307,8 +304,7 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var list = db.TblStockAdjustments.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = list;
+                model = db.TblStockAdjustments.Where(x => x.Id == model.Id).FirstOrDefault();
             }
             else
             {
@@ -356,7 +352,7 @@ namespace GalsaRa.Controllers
             var stockOutAdj = db.TblStockAdjustments.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
             var purchaseInvoiceItems = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
             var saleInvoiceItems = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-            decimal stock = Convert.ToDecimal(Convert.ToDecimal(spStockInHand)+Convert.ToDecimal(stockInAdj)+Convert.ToDecimal(purchaseInvoiceItems) - (Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems)));
+            decimal stock = Convert.ToDecimal(spStockInHand)+Convert.ToDecimal(stockInAdj)+Convert.ToDecimal(purchaseInvoiceItems) - (Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems));
 
             SqlConnection cnn = new SqlConnection(connectionString);
             cnn.Open();
@@ -374,7 +370,7 @@ namespace GalsaRa.Controllers
             var stockOutAdj = db.TblStockAdjustments.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
             var purchaseInvoiceItems = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
             var saleInvoiceItems = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == model.Barcode && x.BatchNo.Equals(model.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-            decimal stock = Convert.ToDecimal(Convert.ToDecimal(spStockInHand) + Convert.ToDecimal(stockInAdj) + Convert.ToDecimal(purchaseInvoiceItems) - (Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems)));
+            decimal stock = Convert.ToDecimal(spStockInHand) + Convert.ToDecimal(stockInAdj) + Convert.ToDecimal(purchaseInvoiceItems) - (Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems));
 
             SqlConnection cnn = new SqlConnection(connectionString);
             cnn.Open();
@@ -414,8 +410,7 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var list = db.TblSaleItemAdjustments.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = list;
+                model = db.TblSaleItemAdjustments.Where(x => x.Id == model.Id).FirstOrDefault();
             }
             else
             {
@@ -483,7 +478,7 @@ namespace GalsaRa.Controllers
             var inStockInHand = db.TblSaleItems.Where(x => x.Barcode == model.Barcode).Sum(x => x.StockInHand);
             var stockInAdj = db.TblSaleItemAdjustments.Where(x => x.Barcode == model.Barcode).Sum(x => x.StockIn);
             var stockOutAdj = db.TblSaleItemAdjustments.Where(x => x.Barcode == model.Barcode).Sum(x => x.StockOut);
-            decimal stock = Convert.ToDecimal(Convert.ToDecimal(inStockInHand) + Convert.ToDecimal(stockInAdj) - Convert.ToDecimal(stockOutAdj));
+            decimal stock = Convert.ToDecimal(inStockInHand) + Convert.ToDecimal(stockInAdj) - Convert.ToDecimal(stockOutAdj);
 
             SqlConnection cnn = new SqlConnection(connectionString);
             cnn.Open();
@@ -534,8 +529,8 @@ namespace GalsaRa.Controllers
                 var stockOutAdj = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase) && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.StockOut);
                 var purchaseInvoiceItems = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase) && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.Qty);
                 var saleInvoiceItems = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase) && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.Qty);
-                decimal stock = Convert.ToDecimal(Convert.ToDecimal(stockInAdj) + Convert.ToDecimal(purchaseInvoiceItems));
-                decimal soldStock = Convert.ToDecimal(Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems));
+                decimal stock = Convert.ToDecimal(stockInAdj) + Convert.ToDecimal(purchaseInvoiceItems);
+                decimal soldStock = Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems);
 
 
                 var model = new TblStockReport
@@ -597,9 +592,9 @@ namespace GalsaRa.Controllers
                 var purchaseInvoiceItems = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase) && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.Qty);
                 var saleInvoiceItems = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase) && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.Qty);
                 var saleTotal = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase) && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.SaleTotal);
-                decimal stock = Convert.ToDecimal(Convert.ToDecimal(stockInAdj) + Convert.ToDecimal(purchaseInvoiceItems));
-                decimal soldStock = Convert.ToDecimal(Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems));
-                decimal packQty = Convert.ToDecimal((saleTotal));
+                decimal stock = Convert.ToDecimal(stockInAdj) + Convert.ToDecimal(purchaseInvoiceItems);
+                decimal soldStock = Convert.ToDecimal(stockOutAdj) + Convert.ToDecimal(saleInvoiceItems);
+                decimal packQty = Convert.ToDecimal(saleTotal);
 
                 var model = new TblStockSoldReport
                 {

@@ -23,7 +23,7 @@ namespace GalsaRa.Controllers
         public ActionResult getPoNo(int? vid)
         {
             long? i = db.Tbl_PurchaseInvoice.DefaultIfEmpty().Max(x => x.POID);
-            int cid = Convert.ToInt32(Convert.ToInt32(i) + 1);
+            int cid = Convert.ToInt32(i) + 1;
             return Json(cid, JsonRequestBehavior.AllowGet);
         }
 
@@ -255,7 +255,7 @@ namespace GalsaRa.Controllers
                             CostRate = item.Rate,
                             SaleRate = item.SaleRate,
                             PackQty = obj.PackQty,
-                            StockInHand = Convert.ToDecimal(0)
+                            StockInHand = 0
                         };
                         db.TblPurchaseItems.Add(Mod);
                         db.SaveChanges();
@@ -272,7 +272,7 @@ namespace GalsaRa.Controllers
                 var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
                 var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
+                decimal adjustStock = Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty));
                 SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
                 SqlCommand cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
@@ -295,7 +295,7 @@ namespace GalsaRa.Controllers
                 var stockOut = db.TblStockAdjustments.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
                 var purchaseQty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var saleQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == items.Barcode && x.BatchNo.Equals(items.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                decimal adjustStock = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty)));
+                decimal adjustStock = Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseQty) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(saleQty));
                 SqlConnection con = new SqlConnection(connectionString);
                 con.Open();
                 SqlCommand cmd = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", con);
@@ -310,8 +310,6 @@ namespace GalsaRa.Controllers
         }
         protected void updateBook(Tbl_PurchaseInvoice model)
         {
-            DateTime date2 = Convert.ToDateTime(model.Date);
-            string date1 = date2.ToString("MM-yyyy");
             bool isExist = db.Tbl_VendorBook.Any(x => x.POID == model.POID);
             if (isExist)
             {
@@ -348,7 +346,7 @@ namespace GalsaRa.Controllers
             var credit = db.Tbl_VendorBook.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName)).Sum(x => x.Credit);
             decimal vDeb = Convert.ToDecimal(debit);
             decimal vCred = Convert.ToDecimal(credit);
-            decimal vBal = Convert.ToDecimal(Convert.ToDecimal(vCred) - Convert.ToDecimal(vDeb));
+            decimal vBal = vCred - vDeb;
             SqlConnection con = new SqlConnection(connectionString);
             con.Open();
             SqlCommand cmd = new SqlCommand("Update Tbl_Vendor Set Debit=@Debit,Credit=@Credit,Balance=@Balance Where VCode=@VCode AND VendorName=@VendorName", con);

@@ -27,7 +27,7 @@ namespace GalsaRa.Controllers
         public ActionResult getSaleId()
         {
             var id = db.Tbl_SaleInvoice.DefaultIfEmpty().Max(x => x.SaleID);
-            var cid = Convert.ToInt32(Convert.ToInt32(id) + 1);
+            var cid = Convert.ToInt32(id) + 1;
             return Json(cid, JsonRequestBehavior.AllowGet);
         }
         public ActionResult getDepartment()
@@ -222,7 +222,7 @@ namespace GalsaRa.Controllers
 
                 var purchaseitem = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var itemsales = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                var total = Convert.ToDecimal(Convert.ToDecimal(totalpurchaseqty) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitem) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(itemsales)));
+                var total = Convert.ToDecimal(totalpurchaseqty) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitem) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(itemsales));
                 SqlConnection saleStock = new SqlConnection(connectionString);
                 saleStock.Open();
                 SqlCommand command12 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", saleStock);
@@ -245,7 +245,7 @@ namespace GalsaRa.Controllers
 
                 var purchaseitem = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 var itemsales = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                var total = Convert.ToDecimal(Convert.ToDecimal(totalpurchaseqty) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitem) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(itemsales)));
+                var total = Convert.ToDecimal(totalpurchaseqty) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitem) - (Convert.ToDecimal(stockOut) + Convert.ToDecimal(itemsales));
                 SqlConnection saleStock = new SqlConnection(connectionString);
                 saleStock.Open();
                 SqlCommand command12 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode AND BatchNo=@BatchNo", saleStock);
@@ -333,7 +333,7 @@ namespace GalsaRa.Controllers
             var credit = db.Tbl_CustomerBook.Where(x => x.CCode == model.CCode).Sum(x => x.Credit);
             decimal dr = Convert.ToDecimal(debit);
             decimal cr = Convert.ToDecimal(credit);
-            decimal balance = Convert.ToDecimal(Convert.ToDecimal(cr) - Convert.ToDecimal(dr));
+            decimal balance = cr - dr;
 
             SqlConnection con = new SqlConnection(connectionString);
             con.Open();
@@ -426,7 +426,7 @@ namespace GalsaRa.Controllers
                 foreach(var item in q)
                 {
                     bool isExist = db.Tbl_SaleReport.Any(x => x.Barcode == item.Barcode);
-                    var qty = db.Tbl_SaleInvoiceItem.Where(x => (long?)x.Barcode == item.Barcode && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.Qty);
+                    var qty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.Date >= dts1 && x.Date <= dts2).Sum(x => x.Qty);
                     if (isExist == true)
                     {
                         if (qty != null)
@@ -486,7 +486,7 @@ namespace GalsaRa.Controllers
             foreach (var item in q)
             {
                 bool isExist = db.Tbl_SaleReport.Any(x => x.Barcode == item.Barcode);
-                var qty = db.Tbl_SaleInvoiceItem.Where(x => (long?)x.Barcode == item.Barcode && x.Date ==dts).Sum(x => x.Qty);
+                var qty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.Date ==dts).Sum(x => x.Qty);
                 if (isExist == true)
                 {
                     if (qty != null)

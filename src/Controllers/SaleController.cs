@@ -62,7 +62,7 @@ namespace GalsaRa.Controllers
         public ActionResult getSaleId()
             {
             var Id = db.Tbl_SaleInvoice.DefaultIfEmpty().Max(x => x.SaleID);
-            int autoid = Convert.ToInt32(Convert.ToInt32(Id) + 1);
+            int autoid = Convert.ToInt32(Id) + 1;
             return Json(autoid, JsonRequestBehavior.AllowGet);
             }
         public ActionResult getDepartment()
@@ -234,9 +234,9 @@ namespace GalsaRa.Controllers
                    
                     decimal? os = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode  && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                    
-                    decimal totalpc = Convert.ToDecimal(Convert.ToDecimal(stockin) + Convert.ToDecimal(stockopn) + Convert.ToDecimal(ps) -
+                    decimal totalpc = Convert.ToDecimal(stockin) + Convert.ToDecimal(stockopn) + Convert.ToDecimal(ps) -
 
-                      (Convert.ToDecimal(stocko) + Convert.ToDecimal(os)));
+                      (Convert.ToDecimal(stocko) + Convert.ToDecimal(os));
 
                     SqlConnection con = new SqlConnection(connectionString);
                     con.Open();                                                   
@@ -261,8 +261,8 @@ namespace GalsaRa.Controllers
                 decimal? stocko = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.StockOut);
                 decimal? ps = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
                 decimal? os = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode && x.BatchNo.Equals(item.BatchNo, StringComparison.InvariantCultureIgnoreCase)).Sum(x => x.Qty);
-                decimal totalpc = Convert.ToDecimal(Convert.ToDecimal(stockin) + Convert.ToDecimal(stockopn) + Convert.ToDecimal(ps) -
-                  (Convert.ToDecimal(stocko) + Convert.ToDecimal(os)));
+                decimal totalpc = Convert.ToDecimal(stockin) + Convert.ToDecimal(stockopn) + Convert.ToDecimal(ps) -
+                  (Convert.ToDecimal(stocko) + Convert.ToDecimal(os));
 
                 SqlConnection con = new SqlConnection(connectionString);
                 con.Open();

@@ -31,7 +31,7 @@ namespace GalsaRa.Controllers
         public ActionResult getSaleId()
         {
             var i = (from x in db.Tbl_SaleInvoice.DefaultIfEmpty() select x.SaleID).Max();
-            int Result = Convert.ToInt32(Convert.ToInt32(i) + 1);
+            int Result = Convert.ToInt32(i) + 1;
             return Json(Result, JsonRequestBehavior.AllowGet);
         }
 
@@ -75,7 +75,6 @@ namespace GalsaRa.Controllers
         public JsonResult Delete(int ID)
         {
             Tbl_SaleInvoiceItemMarbel res = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).FirstOrDefault();
-            var a = db.Tbl_SaleInvoiceItemMarbel.Where(x => x.Id == ID).ToList();
             if (res != null) db.Tbl_SaleInvoiceItemMarbel.Remove(res);
             db.SaveChanges();
             return Json(JsonRequestBehavior.AllowGet);
@@ -162,7 +161,7 @@ namespace GalsaRa.Controllers
                 var stockout = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
                 var purchaseitemqty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleItemQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal Total = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleItemQty)));
+                decimal Total = Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleItemQty));
                 SqlConnection cons = new SqlConnection(connectionString);
                 cons.Open();
                 SqlCommand cmd1 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", cons);
@@ -182,7 +181,7 @@ namespace GalsaRa.Controllers
                 var stockout = db.TblStockAdjustments.Where(x => x.Barcode == item.Barcode).Sum(x => x.StockOut);
                 var purchaseitemqty = db.Tbl_PurchaseInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
                 var saleItemQty = db.Tbl_SaleInvoiceItem.Where(x => x.Barcode == item.Barcode).Sum(x => x.Qty);
-                decimal Total = Convert.ToDecimal(Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleItemQty)));
+                decimal Total = Convert.ToDecimal(stockInHand) + Convert.ToDecimal(stockIn) + Convert.ToDecimal(purchaseitemqty) - (Convert.ToDecimal(stockout) + Convert.ToDecimal(saleItemQty));
                 SqlConnection cons = new SqlConnection(connectionString);
                 cons.Open();
                 SqlCommand cmd1 = new SqlCommand("Update TblPurchaseItem Set Stock=@Stock Where Barcode=@Barcode", cons);
@@ -194,8 +193,6 @@ namespace GalsaRa.Controllers
         }
         protected void updateBook(Tbl_SaleInvoice model)
         {
-            DateTime dts = System.Convert.ToDateTime(model.Date);
-            string month = dts.ToString("MM-yyyy");
             bool existing = db.Tbl_CustomerBook.Any(x => x.SaleID == model.SaleID);
 
             if (existing)
@@ -232,7 +229,7 @@ namespace GalsaRa.Controllers
             var credit = db.Tbl_CustomerBook.Where(x => x.CCode == model.CCode && (x.Customer.Equals(model.CustomerName))).Sum(x => x.Credit);
             var dr = Convert.ToDecimal(debit);
             var cr = Convert.ToDecimal(credit);
-            var balance = Convert.ToDecimal(Convert.ToDecimal(cr) - Convert.ToDecimal(dr));
+            var balance = cr - dr;
             SqlConnection cons = new SqlConnection(connectionString);
             cons.Open();
             SqlCommand cmd = new SqlCommand("Update Tbl_Customer Set Debit=@Debit,Credit=@Credit"

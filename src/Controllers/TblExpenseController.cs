@@ -20,8 +20,7 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var record = db.TblExpenses.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = record;
+                model = db.TblExpenses.Where(x => x.Id == model.Id).FirstOrDefault();
             }
           
             return View(model);
@@ -66,8 +65,7 @@ namespace GalsaRa.Controllers
 
         public void FirstAdd(TblExpense model)
         {
-            model.Debit = model.Debit;
-            model.Credit = Convert.ToDecimal(0);
+            model.Credit = 0;
             db.TblExpenses.Add(model);
             db.SaveChanges();
         }
@@ -80,7 +78,7 @@ namespace GalsaRa.Controllers
             model.AccountHeadNo = accountNo;
             model.AccountHeadName = accountName;
             model.Credit = model.Debit;
-            model.Debit = Convert.ToDecimal(0);
+            model.Debit = 0;
             db.TblExpenses.Add(model);
             db.SaveChanges();
         }
@@ -114,12 +112,12 @@ namespace GalsaRa.Controllers
 
                 expenses = (from x in db.TblExpenses
                                 where (x.Date >= dts1 && x.Date <= dts2)
-                                select x).ToList(); ;
+                                select x).ToList();
             }
             else
             {
                 expenses = (from x in db.TblExpenses
-                                select x).OrderByDescending(x => x.Id).Take(50).ToList(); ;
+                                select x).OrderByDescending(x => x.Id).Take(50).ToList();
             }
 
             return View(expenses);
@@ -137,12 +135,12 @@ namespace GalsaRa.Controllers
 
                 expenses = (from x in db.TblExpenses
                                 where (x.AccountNo == acc && x.Date >= dts1 && x.Date <= dts2)
-                                select x).ToList(); ;
+                                select x).ToList();
             }
             else
             {
                 expenses = (from x in db.TblExpenses
-                                select x).OrderByDescending(x => x.Id).Take(50).ToList(); ;
+                                select x).OrderByDescending(x => x.Id).Take(50).ToList();
             }
 
             return View(expenses);

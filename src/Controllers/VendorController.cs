@@ -32,14 +32,12 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var record = db.Tbl_Vendor.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = record;
+                model = db.Tbl_Vendor.Where(x => x.Id == model.Id).FirstOrDefault();
             }
             else
             {
                 var vcode = (from x in db.Tbl_Vendor.DefaultIfEmpty() select x.VCode).Max();
-                int Vcode = Convert.ToInt32(Convert.ToInt32(vcode) + 1);
-                model.VCode = Vcode;
+                model.VCode = Convert.ToInt32(vcode) + 1;
             }
             return View(model);
 
@@ -79,9 +77,9 @@ namespace GalsaRa.Controllers
                             Mobile = model.Mobile,
                          
                             Address = model.Address,
-                            Debit = Convert.ToDecimal(0),
-                            Credit = Convert.ToDecimal(0),
-                            Balance = Convert.ToDecimal(0)
+                            Debit = 0,
+                            Credit = 0,
+                            Balance = 0
                           
 
                         };
@@ -126,8 +124,7 @@ namespace GalsaRa.Controllers
         {
             if (model.Id > 0)
             {
-                var record = db.Tbl_VendorBook.Where(x => x.Id == model.Id).FirstOrDefault();
-                model = record;
+                model = db.Tbl_VendorBook.Where(x => x.Id == model.Id).FirstOrDefault();
             }
             else
             {
@@ -142,7 +139,6 @@ namespace GalsaRa.Controllers
 
         public ActionResult VendorBook(Tbl_VendorBook model, int? id)
         {
-            DateTime Sdate = Convert.ToDateTime(model.Date);
 
             if (model.Id > 0)
             {
@@ -197,7 +193,7 @@ namespace GalsaRa.Controllers
             var credit = db.Tbl_VendorBook.Where(x => x.VCode == model.VCode && x.VendorName.Equals(model.VendorName)).Sum(x => x.Credit);
             decimal deb = Convert.ToDecimal(debit);
             decimal cre = Convert.ToDecimal(credit);
-            decimal bal = Convert.ToDecimal(Convert.ToDecimal(cre) - Convert.ToDecimal(deb));
+            decimal bal = cre - deb;
 
 
             using (SqlConnection con = new SqlConnection(connectionString))
