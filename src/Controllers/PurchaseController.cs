@@ -188,8 +188,6 @@ namespace GalsaRa.Controllers
             return Json("", JsonRequestBehavior.AllowGet);
         }
 
-        #region Protected function
-
         protected void UpdateInvoiceItems(Tbl_PurchaseInvoiceItem[] order, Tbl_PurchaseInvoice model)
         {
             if (order != null && order.Count() > 0)
@@ -395,6 +393,5 @@ namespace GalsaRa.Controllers
             }
             return View(list);
         }
-        #endregion Protected function
     }
 }

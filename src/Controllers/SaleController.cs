@@ -11,8 +11,10 @@ namespace GalsaRa.Controllers
     public class SaleController : Controller
     {
         string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
-        public static FinalDistributionDbEntities dbb { get { return new FinalDistributionDbEntities(); } }    FinalDistributionDbEntities db = new FinalDistributionDbEntities();
-        DateTime date = DateTime.Now;    string month = DateTime.Now.ToString("M-yyyy");
+        public static FinalDistributionDbEntities dbb { get { return new FinalDistributionDbEntities(); } }
+        FinalDistributionDbEntities db = new FinalDistributionDbEntities();
+        DateTime date = DateTime.Now;
+        string month = DateTime.Now.ToString("M-yyyy");
         public static string Navbar_Name()
         {
             string nav_name = dbb.TblProfiles.Select(x => x.Navbar_Name).FirstOrDefault();

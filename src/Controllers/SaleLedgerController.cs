@@ -12,17 +12,12 @@ namespace GalsaRa.Controllers
 {
     public class SaleLedgerController : Controller
     {
-        public SaleLedgerController()
-        {
-        }
-
         public static FinalDistributionDbEntities dbb = new FinalDistributionDbEntities();
         string connectionString = ConfigurationManager.ConnectionStrings["MyConnection"].ConnectionString;
         FinalDistributionDbEntities db = new FinalDistributionDbEntities();
         DateTime date = DateTime.Now;
         string month = DateTime.Now.ToString("M-yyyy");
 
-        #region Other Actions
         public ActionResult Index()
         {
             return View();
@@ -302,6 +297,5 @@ namespace GalsaRa.Controllers
             var q = db.Tbl_SaleInvoice.Take(50).ToList();
             return Json(q, JsonRequestBehavior.AllowGet);
         }
-        #endregion
     }
 }
